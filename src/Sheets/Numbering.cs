@@ -16,7 +16,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using LanvoRo.LanvoRoConnect;
 using LanvoRo.LanvoRoMessageBox;
-using LanvoRo.Property;
 using LanvoRo.ThisApp;
 using LanvoRo.WPF;
 using MessageBoxResult = System.Windows.MessageBoxResult;
