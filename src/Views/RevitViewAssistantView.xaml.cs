@@ -72,8 +72,8 @@ public class RevitViewAssistantVm : Others.ViewModelBase
         FilterViews();
         // A snapshot of the list at construction; later FilterViews calls do not refresh the
         // crop-source choices.
-        AllViewExtensionsForCrop = FilterView.ToList();
-        AllViewNameForCrop = AllViewExtensionsForCrop.OrderBy(v => v.Name).Select(ex => ex.Name).ToList();
+        AllViewExtensionsForCrop = FilterView.OrderBy(v => v.Name).ToList();
+        AllViewNameForCrop = AllViewExtensionsForCrop.Select(ex => ex.Name).ToList();
         // The active view is the default crop source when it is one of the listed views; otherwise
         // the first name alphabetically is used, or null if the list is empty.
         if (AllViewNameForCrop.Contains(_activeView.Name))
