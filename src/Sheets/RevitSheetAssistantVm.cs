@@ -463,7 +463,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             foreach (var view in vList)
             {
                 var letter = $"";
-                if (lastChar.ToString().Contains('Z')) letter = $"{lastChar}{startChar++}";
+                if (lastChar > 'Z') letter = $"Z{startChar++}";
                 else letter = (lastChar++).ToString();
 
                 var temp = Ext ? $"{remove}{letter}-{remove}{letter}M" : $"{remove}{letter}M"; 
