@@ -32,7 +32,14 @@ public class AppConfig : AppConfigBase
     /// <summary>
     /// The buttons' help file, attached only when one is installed beside the DLL.
     /// </summary>
-    public string HelperPath => File.Exists(Path.Combine(DllFolder, "LanvoRo.chm")) ? Path.Combine(DllFolder, "LanvoRo.chm") : null;
+    public string HelperPath
+    {
+        get
+        {
+            var helpFile = Path.Combine(DllFolder, "LanvoRo.chm");
+            return File.Exists(helpFile) ? helpFile : null;
+        }
+    }
 
     public string DonateWeb => "https://plugins.example/donate/";
 
