@@ -463,7 +463,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             foreach (var view in vList)
             {
                 var letter = $"";
-                if (lastChar > 'Z') letter = $"Z{startChar++}";
+                if (lastChar == '[') letter = $"Z{startChar++}";
                 else letter = (lastChar++).ToString();
 
                 var temp = Ext ? $"{remove}{letter}-{remove}{letter}M" : $"{remove}{letter}M"; 
@@ -583,7 +583,8 @@ public class RevitSheetAssistantVm : ViewModelBase
                 view.get_Parameter(BuiltInParameter.VIEW_NAME).Set($"{SectionName} {temp++}{sheetNumber}{_me}");
             }
             
-            // Strips the _me suffix from name and detail number as in SectionMode. The description
+            // Strips the _me suffix from name and detail number as in SectionMode, from a detail
+            // number only where it carries it, so views skipped above keep theirs. The description
             // set above is kept.
             foreach (var viewExtension in viewExtensions)
             {
@@ -591,7 +592,7 @@ public class RevitSheetAssistantVm : ViewModelBase
                 var tempTitle = view.Name;
                 var title = tempTitle.Remove(tempTitle.Length - 1);
                 var tempId = view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).AsString();
-                var id = tempId.Remove(tempId.Length - 1);
+                var id = tempId.EndsWith(_me) ? tempId.Remove(tempId.Length - 1) : tempId;
                 view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set(id);
                 view.get_Parameter(BuiltInParameter.VIEW_NAME).Set(title);
             }

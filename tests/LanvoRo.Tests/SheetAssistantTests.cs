@@ -161,6 +161,7 @@ public class SheetAssistantTests
     [Theory]
     [InlineData("AB", "AB", "AC", "AD")]
     [InlineData("Y", "Y", "Z", "ZA")]
+    [InlineData("a", "a", "b", "c")]
     public void SectionMode_WithoutDigits_StepsTheLastLetterAndGoesOnPastZ(string symbol, string a, string b, string c)
     {
         var t = new TestDocument();
