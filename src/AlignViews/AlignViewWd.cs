@@ -158,6 +158,12 @@ namespace LanvoRo.AlignViews
             DialogResult = false;
         }
 
+        private void FilterViewDt_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The highlighted rows are the ones a row checkbox ticks or unticks together.
+            _viewModel.SelectedViewsExtension = FilterViewDt.SelectedItems.Cast<ViewExtensionSheet>().ToList();
+        }
+
         private void UnCheckedClick(object sender, RoutedEventArgs e)
         {
             var views = _viewModel.SelectedViewsExtension;

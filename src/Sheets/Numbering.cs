@@ -163,6 +163,12 @@ public partial class RenameSection : Window
             OriName.Visibility = Visibility.Visible;
     }
 
+    private void FilterViewDt_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // The highlighted rows are the ones a row checkbox ticks or unticks together.
+        _viewModel.SelectedSectionViewsExtension = FilterViewDt.SelectedItems.Cast<ViewExtension>().ToList();
+    }
+
     private void UnCheckedClick(object sender, RoutedEventArgs e)
     {
         var results = _viewModel.SelectedSectionViewsExtension;
@@ -329,6 +335,12 @@ public partial class CopyLsWd : Window
             Close();
             new ShowError(ex).Show();
         }
+    }
+
+    private void FilterViewDt_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // The highlighted rows are the ones a row checkbox ticks or unticks together.
+        _viewModel.SelectedViewsExtension = FilterViewDt.SelectedItems.Cast<ViewExtensionSheet>().ToList();
     }
 
     private void UnCheckedClick(object sender, RoutedEventArgs e)

@@ -251,6 +251,12 @@ public partial class RevitViewAssistantWd
         DialogResult = false;
     }
 
+    private void FilterViewDt_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // The highlighted rows are the ones a row checkbox ticks or unticks together.
+        _viewModel.SelectedViewsExtension = FilterViewDt.SelectedItems.Cast<ViewExtension>().ToList();
+    }
+
     private void UnCheckedClick(object sender, RoutedEventArgs e)
     {
         var list = _viewModel.SelectedViewsExtension;
