@@ -18,7 +18,6 @@ public class ElementId : IEquatable<ElementId>
 {
     public ElementId(long id) { Value = id; }
     public ElementId(BuiltInParameter parameterId) { Value = (long)parameterId; }
-    public ElementId(BuiltInCategory categoryId) { Value = (long)categoryId; }
 
     public static ElementId InvalidElementId => new(-1);
     public long Value { get; }

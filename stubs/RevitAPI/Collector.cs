@@ -24,7 +24,6 @@ public class FilteredElementCollector : IEnumerable<Element>
     public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
     public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.Cat == category);
     public FilteredElementCollector WhereElementIsNotElementType() => Where(e => e is not ElementType);
-    public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
     public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.Passes);
 
     private FilteredElementCollector Where(Func<Element, bool> filter)
@@ -41,9 +40,7 @@ public class FilteredElementCollector : IEnumerable<Element>
     }
 
     public ICollection<ElementId> ToElementIds() => Run().Select(e => e.Id).ToList();
-    public IList<Element> ToElements() => Run();
     public Element FirstElement() => Run().FirstOrDefault();
-    public int GetElementCount() => Run().Count;
     public IEnumerator<Element> GetEnumerator() => Run().GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }

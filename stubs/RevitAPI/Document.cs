@@ -16,16 +16,15 @@ public class Document
     private View _activeView;
     private long _nextId = 1000;
 
-    internal Document(Application application, bool isFamily, string title)
+    internal Document(Application application, bool isFamily)
     {
-        Application = application; IsFamilyDocument = isFamily; Title = title;
+        Application = application; IsFamilyDocument = isFamily;
         Settings = new Settings(this);
         ParameterBindings = new BindingMap(this);
     }
 
     public Application Application { get; }
     public bool IsFamilyDocument { get; }
-    public string Title { get; }
     public string PathName => string.Empty;
     public bool IsModifiable => Transaction != null;
     public Settings Settings { get; }
@@ -165,23 +164,16 @@ public class Transaction : IDisposable
     public TransactionStatus Start(string name) { var s = _scope.Start(name, true); _name = name; return s; }
     public TransactionStatus Commit() => _scope.End(false);
     public TransactionStatus RollBack() => _scope.End(true);
-    public TransactionStatus GetStatus() => _scope.Status;
     public void Dispose() => _scope.Dispose();
 }
 
 public class TransactionGroup : IDisposable
 {
     private readonly Scope _scope;
-    private string _name;
-    public TransactionGroup(Document document) : this(document, null) { }
-    public TransactionGroup(Document document, string name) { _scope = new Scope(document, this); _name = name; }
+    public TransactionGroup(Document document) { _scope = new Scope(document, this); }
 
-    public TransactionStatus Start() => string.IsNullOrEmpty(_name)
-        ? throw Err.Op("The transaction group does not have a valid name assigned yet.") : Start(_name);
-    public TransactionStatus Start(string name) { var s = _scope.Start(name, true); _name = name; return s; }
+    public TransactionStatus Start(string name) => _scope.Start(name, true);
     public TransactionStatus Assimilate() => _scope.End(false);
-    public TransactionStatus RollBack() => _scope.End(true);
-    public TransactionStatus GetStatus() => _scope.Status;
     public void Dispose() => _scope.Dispose();
 }
 
@@ -192,7 +184,5 @@ public class SubTransaction : IDisposable
 
     public TransactionStatus Start() => _scope.Start(null, false);
     public TransactionStatus Commit() => _scope.End(false);
-    public TransactionStatus RollBack() => _scope.End(true);
-    public TransactionStatus GetStatus() => _scope.Status;
     public void Dispose() => _scope.Dispose();
 }

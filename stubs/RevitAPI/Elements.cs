@@ -89,9 +89,7 @@ public class ElementType : Element
 
 public class Category
 {
-    internal Category(BuiltInCategory builtInCategory, string name) { BuiltInCategory = builtInCategory; Name = name; }
-    public ElementId Id => new(BuiltInCategory);
-    public string Name { get; }
+    internal Category(BuiltInCategory builtInCategory) { BuiltInCategory = builtInCategory; }
     public BuiltInCategory BuiltInCategory { get; }
 }
 
@@ -99,11 +97,11 @@ public class Categories
 {
     private readonly Dictionary<BuiltInCategory, Category> _all = new[]
     {
-        (BuiltInCategory.OST_Levels, "Levels"), (BuiltInCategory.OST_Viewers, "Viewers"), (BuiltInCategory.OST_Views, "Views"),
-        (BuiltInCategory.OST_Cameras, "Cameras"), (BuiltInCategory.OST_Viewports, "Viewports"),
-        (BuiltInCategory.OST_ScheduleGraphics, "Schedule Graphics"), (BuiltInCategory.OST_Schedules, "Schedules"),
-        (BuiltInCategory.OST_Sheets, "Sheets"),
-    }.ToDictionary(c => c.Item1, c => new Category(c.Item1, c.Item2));
+        BuiltInCategory.OST_Levels, BuiltInCategory.OST_Viewers, BuiltInCategory.OST_Views,
+        BuiltInCategory.OST_Cameras, BuiltInCategory.OST_Viewports,
+        BuiltInCategory.OST_ScheduleGraphics, BuiltInCategory.OST_Schedules,
+        BuiltInCategory.OST_Sheets,
+    }.ToDictionary(c => c, c => new Category(c));
 
     internal Categories() { }
     public Category get_Item(BuiltInCategory categoryId) => _all.GetValueOrDefault(categoryId);
@@ -118,7 +116,6 @@ public class Settings
 public class CategorySet
 {
     private readonly List<Category> _items = new();
-    public int Size => _items.Count;
     public bool Contains(Category item) => item != null && Has(item.BuiltInCategory);
     internal bool Has(BuiltInCategory category) => _items.Any(c => c.BuiltInCategory == category);
 
@@ -131,9 +128,13 @@ public class CategorySet
     }
 }
 
+public class ElementSet
+{
+}
+
 // A datum, seen in sections, elevations and detail views as a horizontal line along the view's
 // right direction. SetCurveInView(ViewSpecific) changes its extent in that view only; the bubble
-// shows at End1 until told otherwise.
+// shows at End1.
 public abstract class DatumPlane : Element
 {
     internal DatumPlane(Document document) : base(document) { }
@@ -171,16 +172,7 @@ public abstract class DatumPlane : Element
     }
 
     public bool IsBubbleVisibleInView(DatumEnds datumEnd, View view) =>
-        CanBeVisibleInView(view) ? Get("bubble:" + view.RawId + datumEnd, datumEnd == DatumEnds.End1) : throw Err.Arg("The datum is not visible in the view.");
-
-    public void ShowBubbleInView(DatumEnds datumEnd, View view) => SetBubble(datumEnd, view, true);
-    public void HideBubbleInView(DatumEnds datumEnd, View view) => SetBubble(datumEnd, view, false);
-
-    private void SetBubble(DatumEnds datumEnd, View view, bool show)
-    {
-        if (!CanBeVisibleInView(view)) throw Err.Arg("The datum is not visible in the view.");
-        Put("bubble:" + view.RawId + datumEnd, show);
-    }
+        CanBeVisibleInView(view) ? datumEnd == DatumEnds.End1 : throw Err.Arg("The datum is not visible in the view.");
 }
 
 public class Level : DatumPlane

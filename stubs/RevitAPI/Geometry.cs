@@ -7,7 +7,6 @@ public class XYZ
 {
     private const double Tol = 1e-9;
 
-    public XYZ() { }
     public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
     public double X { get; }
@@ -76,9 +75,6 @@ public class Transform
     public Transform Multiply(Transform right) =>
         new(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
 
-    public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
-    public static Transform CreateTranslation(XYZ vector) => new(vector, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-
     public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
     {
         if (axis.IsZeroLength()) throw Err.Arg("The axis is a zero length vector.");
@@ -96,8 +92,7 @@ public class BoundingBoxXYZ
     public XYZ Min { get; set; } = XYZ.Zero;
     public XYZ Max { get; set; } = XYZ.Zero;
     public Transform Transform { get; set; } = Transform.Identity;
-    public bool Enabled { get; set; } = true;
-    internal BoundingBoxXYZ Copy() => new() { Min = Min, Max = Max, Transform = new Transform(Transform), Enabled = Enabled };
+    internal BoundingBoxXYZ Copy() => new() { Min = Min, Max = Max, Transform = new Transform(Transform) };
 }
 
 public class Outline
@@ -109,7 +104,6 @@ public class Outline
 
 public abstract class Curve
 {
-    public abstract double Length { get; }
     public abstract XYZ GetEndPoint(int index);
 }
 
@@ -122,7 +116,6 @@ public class Line : Curve
     public static Line CreateBound(XYZ endpoint1, XYZ endpoint2) =>
         endpoint1.DistanceTo(endpoint2) < 1.0 / 256 ? throw Err.Arg("Curve length is too small for Revit's tolerance.") : new(endpoint1, endpoint2);
 
-    public override double Length => _p0.DistanceTo(_p1);
     public XYZ Origin => _p0;
     public XYZ Direction => (_p1 - _p0).Normalize();
     public override XYZ GetEndPoint(int index) => index switch { 0 => _p0, 1 => _p1, _ => throw Err.Range("index must be 0 or 1.") };

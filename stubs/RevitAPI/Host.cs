@@ -6,12 +6,11 @@ namespace Autodesk.Revit.ApplicationServices
 {
     using Autodesk.Revit.DB;
 
-    // Stand-in: `new Application()` is the running Revit. NewProjectDocument / NewFamilyDocument open
-    // a document; the newest one is the active document of a UIApplication over this application.
+    // Stand-in: `new Application()` is the running Revit. NewProjectDocument opens a document; the
+    // newest one is the active document of a UIApplication over this application.
     public class Application
     {
         private readonly Dictionary<string, DefinitionFile> _sharedFiles = new(StringComparer.OrdinalIgnoreCase);
-        private int _opened;
 
         public string VersionNumber => "2025";
         public string Username => Environment.UserName;
@@ -20,8 +19,7 @@ namespace Autodesk.Revit.ApplicationServices
         public Autodesk.Revit.Creation.Application Create { get; } = new();
         internal Document ActiveDocument { get; private set; }
 
-        public Document NewProjectDocument(UnitSystem unitSystem) => ActiveDocument = new Document(this, false, "Project" + ++_opened);
-        public Document NewFamilyDocument(string templateFileName) => ActiveDocument = new Document(this, true, "Family" + ++_opened);
+        public Document NewProjectDocument(UnitSystem unitSystem) => ActiveDocument = new Document(this, false);
 
         // The file's definitions (kept in memory per file); null when no file is set or it does not exist.
         public DefinitionFile OpenSharedParameterFile()
@@ -29,7 +27,7 @@ namespace Autodesk.Revit.ApplicationServices
             var path = SharedParametersFilename;
             if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path)) return null;
             var full = System.IO.Path.GetFullPath(path);
-            if (!_sharedFiles.TryGetValue(full, out var file)) _sharedFiles[full] = file = new DefinitionFile(full);
+            if (!_sharedFiles.TryGetValue(full, out var file)) _sharedFiles[full] = file = new DefinitionFile();
             return file;
         }
     }
@@ -54,8 +52,7 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 

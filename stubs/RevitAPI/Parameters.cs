@@ -16,43 +16,30 @@ public class Parameter
 
     private readonly Func<object> _get;
     private readonly Action<object> _set;
-    private readonly Func<bool> _hasValue;
 
     internal Parameter(Element element, Definition definition, ElementId id, StorageType storageType,
-        Func<object> get, Action<object> set, Func<bool> hasValue = null)
+        Func<object> get, Action<object> set)
     {
         Element = element; Definition = definition; Id = id; StorageType = storageType;
-        _get = get; _set = set; _hasValue = hasValue;
+        _get = get; _set = set;
     }
 
     // A built-in parameter (not in Names: one of the four sheet-number ones); no setter: read-only.
     internal static Parameter Of(Element element, BuiltInParameter p, StorageType type, Func<object> get, Action<object> set = null) =>
-        new(element, new InternalDefinition(Names.GetValueOrDefault(p, "Sheet Number"), p), new ElementId(p), type, get, set);
+        new(element, new InternalDefinition(Names.GetValueOrDefault(p, "Sheet Number")), new ElementId(p), type, get, set);
 
     public Element Element { get; }
     public Definition Definition { get; }
     public ElementId Id { get; }
     public StorageType StorageType { get; }
     public bool IsReadOnly => _set == null;
-    public bool HasValue => _hasValue?.Invoke() ?? true;
 
     public string AsString() => StorageType == StorageType.String ? (string)_get() : null;
     public int AsInteger() => StorageType == StorageType.Integer ? (int)_get() : 0;
-    public double AsDouble() => StorageType == StorageType.Double ? (double)_get() : 0;
     public ElementId AsElementId() => StorageType == StorageType.ElementId ? (ElementId)_get() : ElementId.InvalidElementId;
-
-    public string AsValueString() => StorageType switch
-    {
-        StorageType.String => AsString(),
-        StorageType.Integer => AsInteger().ToString(System.Globalization.CultureInfo.InvariantCulture),
-        StorageType.Double => AsDouble().ToString("0.###", System.Globalization.CultureInfo.InvariantCulture),
-        _ => Element.Document.GetElement(AsElementId())?.Name ?? AsElementId().ToString(),
-    };
 
     public bool Set(string value) => SetValue(StorageType.String, value);
     public bool Set(int value) => SetValue(StorageType.Integer, value);
-    public bool Set(double value) => SetValue(StorageType.Double, value);
-    public bool Set(ElementId value) => SetValue(StorageType.ElementId, value);
 
     // Read-only throws, as in Revit; a value of another storage type gives false.
     private bool SetValue(StorageType type, object value)
@@ -73,23 +60,17 @@ public abstract class Definition
 
 public class InternalDefinition : Definition
 {
-    internal InternalDefinition(string name, BuiltInParameter p) : base(name) { BuiltInParameter = p; }
-    public BuiltInParameter BuiltInParameter { get; }
+    internal InternalDefinition(string name) : base(name) { }
 }
 
 public class ExternalDefinition : Definition
 {
     private readonly ForgeTypeId _dataType;
 
-    internal ExternalDefinition(ExternalDefinitionCreationOptions options, DefinitionGroup group) : base(options.Name)
+    internal ExternalDefinition(ExternalDefinitionCreationOptions options) : base(options.Name)
     {
         _dataType = options.GetDataType();
-        OwnerGroup = group;
     }
-
-    public Guid GUID { get; } = Guid.NewGuid();
-    public DefinitionGroup OwnerGroup { get; }
-    public ForgeTypeId GetDataType() => _dataType;
 
     internal StorageType Storage =>
         _dataType.TypeId.StartsWith("autodesk.spec:spec.int") ? StorageType.Integer
@@ -118,16 +99,13 @@ public class ForgeTypeId : IEquatable<ForgeTypeId>
 
 public static class SpecTypeId
 {
-    public static ForgeTypeId Number => new("autodesk.spec.aec:number-2.0.0");
     public static class Int { public static ForgeTypeId Integer => new("autodesk.spec:spec.int64-2.0.0"); }
-    public static class String { public static ForgeTypeId Text => new("autodesk.spec:spec.string-2.0.0"); }
 }
 
 // ----- the shared parameter file -----
 public class DefinitionFile
 {
-    internal DefinitionFile(string filename) { Filename = filename; }
-    public string Filename { get; }
+    internal DefinitionFile() { }
     public DefinitionGroups Groups { get; } = new();
 }
 
@@ -150,23 +128,22 @@ public class DefinitionGroups
 
 public class DefinitionGroup
 {
-    internal DefinitionGroup(string name) { Name = name; Definitions = new Definitions(this); }
+    internal DefinitionGroup(string name) { Name = name; Definitions = new Definitions(); }
     public string Name { get; }
     public Definitions Definitions { get; }
 }
 
 public class Definitions
 {
-    private readonly DefinitionGroup _group;
     private readonly List<Definition> _items = new();
-    internal Definitions(DefinitionGroup group) { _group = group; }
+    internal Definitions() { }
     public Definition get_Item(string name) => _items.FirstOrDefault(d => d.Name == name);
 
     public Definition Create(ExternalDefinitionCreationOptions option)
     {
         if (string.IsNullOrWhiteSpace(option?.Name) || option.GetDataType() == null) throw Err.Arg("The name or data type is not valid.");
         if (get_Item(option.Name) != null) throw Err.Arg("The definition already exists in the group.");
-        var definition = new ExternalDefinition(option, _group);
+        var definition = new ExternalDefinition(option);
         _items.Add(definition);
         return definition;
     }
@@ -222,6 +199,6 @@ public class BindingMap
             var type = e.Definition.Storage;
             object none = type switch { StorageType.Integer => 0, StorageType.Double => 0.0, _ => string.Empty };
             return new Parameter(element, e.Definition, e.ParameterId, type,
-                () => element.Get(key, none), v => element.Put(key, v), () => element.Has(key));
+                () => element.Get(key, none), v => element.Put(key, v));
         }).ToList();
 }

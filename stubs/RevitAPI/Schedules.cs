@@ -68,8 +68,6 @@ public class ScheduleDefinition
         return new ScheduleField(_schedule, id);
     }
 
-    public int GetFieldCount() => Fields.Count;
-    public ScheduleField GetField(int index) => index >= 0 && index < Fields.Count ? new(_schedule, Fields[index].Id) : throw Err.Range("index");
     public ScheduleField GetField(ScheduleFieldId fieldId) => IsField(fieldId) ? new(_schedule, fieldId.IntegerValue) : throw Err.Arg("fieldId is not a field of this schedule.");
     public IList<ScheduleFieldId> GetFieldOrder() => Fields.Select(f => new ScheduleFieldId(f.Id)).ToList();
 
@@ -81,9 +79,6 @@ public class ScheduleDefinition
             throw Err.Arg("fieldIds must hold every field of the schedule once.");
         _schedule.Put("fields", ids.Select(Record).ToList());
     }
-
-    public int GetSortGroupFieldCount() => Sorts.Count;
-    public ScheduleSortGroupField GetSortGroupField(int index) => index >= 0 && index < Sorts.Count ? new(Sorts[index].FieldId) : throw Err.Range("index");
 
     public void AddSortGroupField(ScheduleSortGroupField sortGroupField) =>
         _schedule.Put("sort", new List<ScheduleSortGroupField>(Sorts) { Checked(sortGroupField) });

@@ -1,10 +1,10 @@
 // Stand-in of the Revit API for building and testing without Revit: the UI side (RevitAPIUI):
 // commands, applications, the active document and view, selection, the colour dialog and the
-// ribbon, which keeps the tabs, panels and buttons it is asked to make so they can be read back.
+// ribbon, which keeps the tabs, panels and buttons it is asked to make.
 //
-// Stand-in members for tests: new UIControlledApplication(), new ExternalCommandData(uiApplication),
-// new PickedBox(min, max) and Selection.PickBoxAnswers (the boxes a user would drag; with none left
-// PickBox is cancelled). Only the ImageSource properties name a WPF type.
+// Stand-in members for tests: new UIControlledApplication(), new PickedBox(min, max) and
+// Selection.PickBoxAnswers (the boxes a user would drag; with none left PickBox is cancelled).
+// Only the ImageSource properties name a WPF type.
 using Autodesk.Revit.DB;
 using ImageSource = System.Windows.Media.ImageSource;
 
@@ -25,12 +25,7 @@ public interface IExternalApplication
 
 public class ExternalCommandData
 {
-    public ExternalCommandData(UIApplication application) { Application = application; }
-    public UIApplication Application { get; set; }
-}
-
-public class ElementSet
-{
+    public UIApplication Application { get; }
 }
 
 public class UIApplication
@@ -69,8 +64,7 @@ public class ColorSelectionDialog : IDisposable
 // ----- ribbon -----
 public class UIControlledApplication
 {
-    private const string AddIns = "Add-Ins";
-    private readonly Dictionary<string, List<RibbonPanel>> _tabs = new() { [AddIns] = new List<RibbonPanel>() };
+    private readonly Dictionary<string, List<RibbonPanel>> _tabs = new();
 
     // Tab names are unique, as in Revit.
     public void CreateRibbonTab(string tabName)
@@ -79,8 +73,6 @@ public class UIControlledApplication
         if (_tabs.ContainsKey(tabName)) throw Err.Arg("The tab already exists.");
         _tabs[tabName] = new List<RibbonPanel>();
     }
-
-    public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel(AddIns, panelName);
 
     // Panel names are unique in a tab.
     public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
@@ -92,7 +84,6 @@ public class UIControlledApplication
         return panel;
     }
 
-    public List<RibbonPanel> GetRibbonPanels() => new(_tabs[AddIns]);
     public List<RibbonPanel> GetRibbonPanels(string tabName) => new(Panels(tabName));
 
     private List<RibbonPanel> Panels(string tabName) =>
@@ -104,7 +95,6 @@ public class RibbonPanel
     private readonly List<RibbonItem> _items = new();
     internal RibbonPanel(string name) { Name = name; }
     public string Name { get; set; }
-    public IList<RibbonItem> GetItems() => new List<RibbonItem>(_items);
 
     // Item names are unique in a panel.
     public RibbonItem AddItem(RibbonItemData itemData)
@@ -126,45 +116,35 @@ public enum ContextualHelpType { None = 0, ContextId = 1, Url = 2, ChmFile = 3 }
 
 public class ContextualHelp
 {
-    public ContextualHelp(ContextualHelpType helpType, string helpPath) { HelpType = helpType; HelpPath = helpPath; }
-    public ContextualHelpType HelpType { get; set; }
-    public string HelpPath { get; set; }
+    public ContextualHelp(ContextualHelpType helpType, string helpPath) { }
 }
 
 public abstract class RibbonItemData
 {
     private ContextualHelp _help;
-    internal RibbonItemData(string name, string text) { Name = name; Text = text; }
+    internal RibbonItemData(string name) { Name = name; }
     public string Name { get; set; }
-    public string Text { get; set; }
     public string ToolTip { get; set; }
     public string LongDescription { get; set; }
     public ImageSource ToolTipImage { get; set; }
     public void SetContextualHelp(ContextualHelp contextualHelp) => _help = contextualHelp;
-    public ContextualHelp GetContextualHelp() => _help;
 }
 
 public abstract class ButtonData : RibbonItemData
 {
-    internal ButtonData(string name, string text) : base(name, text) { }
+    internal ButtonData(string name) : base(name) { }
     public ImageSource Image { get; set; }
     public ImageSource LargeImage { get; set; }
 }
 
 public class PushButtonData : ButtonData
 {
-    public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
-    {
-        AssemblyName = assemblyName; ClassName = className;
-    }
-
-    public string AssemblyName { get; set; }
-    public string ClassName { get; set; }
+    public PushButtonData(string name, string text, string assemblyName, string className) : base(name) { }
 }
 
 public class PulldownButtonData : ButtonData
 {
-    public PulldownButtonData(string name, string text) : base(name, text) { }
+    public PulldownButtonData(string name, string text) : base(name) { }
 }
 
 public class SplitButtonData : PulldownButtonData
@@ -172,31 +152,22 @@ public class SplitButtonData : PulldownButtonData
     public SplitButtonData(string name, string text) : base(name, text) { }
 }
 
-// A button made from its data: its texts, images and help are the data's.
+// A button made from its data: its name is the data's.
 public abstract class RibbonItem
 {
     internal RibbonItem(RibbonItemData data) { Data = data; }
     internal RibbonItemData Data { get; }
     public string Name => Data.Name;
-    public string ItemText { get => Data.Text; set => Data.Text = value; }
-    public string ToolTip { get => Data.ToolTip; set => Data.ToolTip = value; }
-    public string LongDescription { get => Data.LongDescription; set => Data.LongDescription = value; }
-    public ImageSource ToolTipImage { get => Data.ToolTipImage; set => Data.ToolTipImage = value; }
-    public ContextualHelp GetContextualHelp() => Data.GetContextualHelp();
 }
 
 public abstract class RibbonButton : RibbonItem
 {
     internal RibbonButton(ButtonData data) : base(data) { }
-    public ImageSource Image { get => ((ButtonData)Data).Image; set => ((ButtonData)Data).Image = value; }
-    public ImageSource LargeImage { get => ((ButtonData)Data).LargeImage; set => ((ButtonData)Data).LargeImage = value; }
 }
 
 public class PushButton : RibbonButton
 {
     internal PushButton(PushButtonData data) : base(data) { }
-    public string AssemblyName => ((PushButtonData)Data).AssemblyName;
-    public string ClassName => ((PushButtonData)Data).ClassName;
 }
 
 public class PulldownButton : RibbonButton
@@ -212,8 +183,6 @@ public class PulldownButton : RibbonButton
         _buttons.Add(button);
         return button;
     }
-
-    public IList<PushButton> GetItems() => new List<PushButton>(_buttons);
 }
 
 public class SplitButton : PulldownButton

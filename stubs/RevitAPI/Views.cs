@@ -6,9 +6,9 @@
 // Stand-in members for tests (Revit makes these through view family types or the UI):
 // View.Create(doc, ViewType, name) makes a ViewPlan (FloorPlan, CeilingPlan, EngineeringPlan,
 // AreaPlan), ViewSection (Section, Elevation, Detail), View3D, ViewDrafting, a legend View or a
-// ViewSchedule; ViewSheetSet.Create(doc, name, views); ScheduleSheetInstance.IsTitleblockRevisionSchedule
-// is settable. A croppable view's frame is its crop box transform (BasisX right, BasisY up, BasisZ
-// towards the viewer, Origin): setting CropBox turns or moves the view.
+// ViewSchedule; ScheduleSheetInstance.IsTitleblockRevisionSchedule is settable. A croppable view's
+// frame is its crop box transform (BasisX right, BasisY up, BasisZ towards the viewer, Origin):
+// setting CropBox turns or moves the view.
 
 namespace Autodesk.Revit.DB;
 
@@ -55,7 +55,6 @@ public class View : Element
 
     public ViewType ViewType => Get<ViewType>("type");
     public bool IsTemplate => Get("isTemplate", false);
-    public string Title => FamilyName + ": " + Name;
     internal override BuiltInCategory Cat => BuiltInCategory.OST_Views;
 
     public override string Name
@@ -105,7 +104,6 @@ public class View : Element
     private Transform Frame => Croppable ? Get<BoundingBoxXYZ>("crop").Transform : Transform.Identity;
     public XYZ ViewDirection => Frame.BasisZ;
     public XYZ RightDirection => Frame.BasisX;
-    public XYZ UpDirection => Frame.BasisY;
     public XYZ Origin => Frame.Origin;
 
     internal void TurnCrop(Transform rotation)
@@ -311,8 +309,6 @@ public class Viewport : Element
     internal View View => Get<View>("view");
     internal ViewSheet Sheet => Get<ViewSheet>("sheet");
 
-    public static bool CanAddViewToSheet(Document document, ElementId viewSheetId, ElementId viewId) => WhyNot(document, viewSheetId, viewId) == null;
-
     private static string WhyNot(Document document, ElementId viewSheetId, ElementId viewId) =>
         document.GetElement(viewSheetId) is not ViewSheet ? "viewSheetId is not a sheet."
         : document.GetElement(viewId) is not View view || view is ViewSheet || view.IsTemplate ? "viewId is not a view that can be placed."
@@ -428,7 +424,6 @@ public class ScheduleSheetInstance : Element
 public class ViewSet : System.Collections.IEnumerable
 {
     private readonly List<View> _views = new();
-    public int Size => _views.Count;
     public bool Insert(View item) { if (item == null || _views.Contains(item)) return false; _views.Add(item); return true; }
     public System.Collections.IEnumerator GetEnumerator() => _views.GetEnumerator();
 }
@@ -436,17 +431,6 @@ public class ViewSet : System.Collections.IEnumerable
 public class ViewSheetSet : Element
 {
     private ViewSheetSet(Document document) : base(document) { }
-
-    // Stand-in: a saved set of views and sheets (Revit saves them through its print settings).
-    public static ViewSheetSet Create(Document document, string name, IEnumerable<View> views)
-    {
-        var set = new ViewSheetSet(document);
-        CheckName(name);
-        set.CheckUnique<ViewSheetSet>(name, _ => true);
-        set.Init("name", name);
-        set.Init("views", views.ToList());
-        return document.Add(set);
-    }
 
     // Its views still in the document.
     public ViewSet Views
