@@ -59,9 +59,9 @@ namespace LanvoRo.AlignViews
                 // Closed here as well, because the exception may come before the close above.
                 waitingWindow.Close();
                 new ShowError(exception);
+                return Result.Failed;
             }
-            // This also runs after an error, because the catch does not return; only a cancelled
-            // dialog skips it.
+            // Runs only after a confirmed dialog; an error or a cancelled dialog skips it.
             new PluginActivityService(uiapp, "Align View");
             return Result.Succeeded;
         }

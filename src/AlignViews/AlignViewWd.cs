@@ -125,11 +125,9 @@ namespace LanvoRo.AlignViews
                 .ToList();
             _viewModel.TargetScheduleCount = collector.Count;
 
-            // Plain string order on sheet number, so here "A10" comes before "A2", unlike the
-            // padded order used when the dialog opens.
-            _viewModel.AllView = _viewModel.AllView
-                .OrderBy(s => s.SheetNumber)
-                .ToList();
+            // The same padded natural order as when the dialog opens, so "A2" comes before "A10".
+            _viewModel.AllView = _viewModel.AllView.OrderBy(sheet => Regex.Replace(sheet.SheetNumber, @"(\d+)",
+                    match => match.Value.PadLeft(10, '0'))).ToList();
             _viewModel.AllViewName = _viewModel.AllView
                 .Select(ex => ex.SheetNumber + " - " + ex.Name).ToList();
             // The view model refills AllViewsData from the target; the warning state below depends
@@ -143,7 +141,7 @@ namespace LanvoRo.AlignViews
             if (!_viewModel.AllViewsData.Any() && !models.IsDropDownOpen)
             {
                 WarningText.Text = "Please select a target sheet!";
-                NoMatch.Visibility = Visibility.Visible;
+                NoMatch.Visibility = WarningText.Visibility = Visibility.Visible;
             }
             else if (!_viewModel.AllViewsData.Any())
             {

@@ -2,7 +2,7 @@
  * Rotates the active view's crop region by a quarter turn. Execute refuses family documents and
  * passes the document to RotateView. RotateView checks that the view allows graphics overrides,
  * finds the crop element with GetCropBoxFor and rotates it inside one transaction, about a
- * vertical axis through the crop box centre.
+ * vertical axis through the crop box centre. A failed rotation is shown and the command fails.
  */
 using System;
 using System.Linq;
@@ -11,6 +11,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
+using LanvoRo.LanvoRoConnect;
 using LanvoRo.LanvoRoMessageBox;
 
 namespace LanvoRo.AlignViews
@@ -35,11 +36,10 @@ namespace LanvoRo.AlignViews
                 return Result.Failed;
             }
 
-            RotateView(doc);
-            return Result.Succeeded;
+            return RotateView(doc) ? Result.Succeeded : Result.Failed;
         }
         
-        private void RotateView(Document doc)
+        private bool RotateView(Document doc)
         {
             try
             {
@@ -50,24 +50,29 @@ namespace LanvoRo.AlignViews
                 {
                     MyMsgBox.Show("Unable to rotate current view", "LanvoRo Notification!",
                         MessageBoxButton.OK, MessageBoxImage.None);
-                    return;
+                    return true;
                 }
                 
                 var cropSpace = GetCropBoxFor(view);
                 using var trans = new Transaction(doc);
                 trans.Start("Rotation");
                 var cropBox = view.CropBox;
-                // Midpoint of the crop box corners: for Min (0,0,0) and Max (10,4,0), the axis
-                // runs along Z through (5,2,0), and π/2 turns the region 90 degrees
-                // counterclockwise about it.
-                var origin = 0.5 * (cropBox.Max + cropBox.Min);
+                // Midpoint of the crop box corners, taken to model coordinates by the box's
+                // Transform: for Min (0,0,0) and Max (10,4,0) at the model origin, the axis runs
+                // along Z through (5,2,0), and π/2 turns the region 90 degrees counterclockwise
+                // about it.
+                var origin = cropBox.Transform.OfPoint(0.5 * (cropBox.Max + cropBox.Min));
                 var axis = Line.CreateBound(origin, origin + XYZ.BasisZ);
                 ElementTransformUtils.RotateElement(doc, cropSpace, axis, Math.PI / 2);
                 trans.Commit();
+                return true;
             }
-            catch
+            catch (Exception exc)
             {
-                // ignored
+                // No crop element (a null id) or a refused rotation: the transaction is rolled
+                // back and the error shown.
+                new ShowError(exc);
+                return false;
             }
         }
         
