@@ -113,13 +113,14 @@ public partial class RenameSection : Window
     private void btnSave_Click(object sender, RoutedEventArgs e)
     {
         // If Apply has already run, clickOK is true, so Save only closes the dialog and the same
-        // views are not renamed twice.
+        // views are not renamed twice. It closes with true only after a rename: with no row
+        // checked the dialog stays open, and after a failed rename it is already closed.
         if (clickOK != true)
         {
             btnOk_Click(sender, e);
         }
 
-        DialogResult = true;
+        if (clickOK) DialogResult = true;
     }
 
     private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -404,7 +405,7 @@ public class CopyLsCmd : IExternalCommand
         }
 
         // The flow is the same as the rename command: waiting window, an owned modal dialog, and
-        // then Assimilate only when the dialog returns true.
+        // then Assimilate only when the dialog returns true; the group and the log name the copy.
         var hWnd = uiApp.MainWindowHandle;
 
         var window = new WaitingWindow();
@@ -413,7 +414,7 @@ public class CopyLsCmd : IExternalCommand
         try
         {
             using var transGroup2 = new TransactionGroup(rvtDoc);
-            transGroup2.Start("Section");
+            transGroup2.Start("Copy Legends or Schedules");
 
             var revisionsWnd =
                 new CopyLsWd(
@@ -433,9 +434,10 @@ public class CopyLsCmd : IExternalCommand
         {
             window.Close();
             new ShowError(e);
+            return Result.Failed;
         }
 
-        new PluginActivityService(uiApp, "Section");
+        new PluginActivityService(uiApp, "Copy Legends or Schedules");
         return Result.Succeeded;
     }
 }

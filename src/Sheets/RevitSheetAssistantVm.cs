@@ -627,13 +627,16 @@ public class RevitSheetAssistantVm : ViewModelBase
                 allViewsCollection.Add(view);
             }
             // Sheets without placed views are skipped before this Add and get no name. The Zip
-            // below pairs the remaining sheets with names by position.
+            // below pairs the remaining sheets with names by position, so sheets that end up with
+            // no group of views are dropped first.
             sheetCollections.Add(sheet);
         }
         // Legends, schedules, panel schedules and undefined views are left out. The rest are
         // grouped by their viewport's sheet number, in order of first appearance.
         var groupByCategory = allViewsCollection.Cast<View>().Where(view => view.ViewType != ViewType.Undefined && view.ViewType != ViewType.Legend && view.ViewType != ViewType.Schedule && view.ViewType != ViewType.PanelSchedule)
             .GroupBy(view => view.get_Parameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER).AsString()).Select(grp => grp.ToList()).ToList();
+        sheetCollections = sheetCollections.Where(sheet => groupByCategory.Any(views =>
+            views[0].get_Parameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER).AsString() == sheet.SheetNumber)).ToList();
         using var trans = new Transaction(Doc);
         trans.Start("Rename Sheet");
         List<string> viewNames = [];
@@ -776,13 +779,13 @@ public class RevitSheetAssistantVm : ViewModelBase
             if (sheet.SheetNumber == targetSheet.SheetNumber) continue;
             try
             {
-               // Viewport.Create runs once per legend. A failure silently ends this sheet's
-               // copying, and the loop moves to the next sheet.
+               // Viewport.Create runs once per legend. A failure ends this sheet's copying with a
+               // message, and the loop moves to the next sheet.
                var ls = idList.Zip(posList, (id, pos) => Viewport.Create(Doc, sheet.Id, id, pos)).ToList();
             }
-            catch
+            catch (Exception e)
             {
-                // ignored
+                LanvoRoMessageBox.MyMsgBox.Show("Cannot copy legends to the sheet \"" + sheet.Name + "\":\n" + e.Message, "LanvoRo Notification!");
             }
         }
     }
@@ -983,7 +986,7 @@ public class RevitSheetAssistantVm : ViewModelBase
                     {
                         // length to ViewName
                         var viewName = view.Name.Length;
-                        var vw = viewport.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER)?.AsString() ?? "1";
+                        var vw = viewport.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER)?.AsString() ?? "1";
                         viewName += vw.Length;
                         var nameLength = lengthUnit + viewName * charUnit;
                         viewport.LabelLineLength = nameLength;

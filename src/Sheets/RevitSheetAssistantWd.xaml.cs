@@ -77,8 +77,8 @@ namespace LanvoRo.Sheets
             _viewModel.SelectedSheets = _viewModel.AllViewsData.Where(ex => ex.IsSelected).Select(ex => ex.View)
                 .ToList();
 
-            // With nothing checked, no step runs and clickOK stays false; OK still closes the
-            // dialog with a true result afterwards.
+            // With nothing checked, no step runs and clickOK stays false, so OK leaves the dialog
+            // open.
             if (!_viewModel.SelectedSheets.Any())
             {
                 MyMsgBox.Show("Please select at least one sheet to process!", "LanvoRo Notification!");
@@ -109,7 +109,9 @@ namespace LanvoRo.Sheets
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             if (!clickOK) btnOk_Click(sender, e);
-            DialogResult = true;
+            // A failed Apply has already closed the window, so only a successful one closes it
+            // with true.
+            if (clickOK) DialogResult = true;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -166,14 +168,16 @@ namespace LanvoRo.Sheets
             {
                 _extensionSheets = FilterViewDt.SelectedItems.Cast<ViewExtensionSheet>().ToList();
 
-                // Each row moves one place, in selection order, and a row at the top stays.
-                // Example: with rows A, B, C and B then C highlighted, the order becomes B, A, C
-                // and then B, C, A.
-                foreach (var selectView in _extensionSheets)
+                // Each row moves one place, top row first, and a row at the top stays, as does a
+                // row under one that stayed. Example: with rows A, B, C and B, C highlighted, the
+                // order becomes B, C, A.
+                var top = 0;
+                foreach (var selectView in _extensionSheets.OrderBy(s => _viewModel.AllViewsData.IndexOf(s)))
                 {
                     var currentIdx = _viewModel.AllViewsData.IndexOf(selectView);
-                    if (currentIdx > 0)
+                    if (currentIdx > top)
                         _viewModel.AllViewsData.Move(currentIdx, currentIdx - 1);
+                    else top++;
                 }
             }
             else
@@ -186,17 +190,19 @@ namespace LanvoRo.Sheets
         {
             if (FilterViewDt.SelectedItems.Count > 0)
             {
-                // Rows move starting from the highest sheet number under SemiNumericComparer, and
-                // a bottom row stays. Example: with A, B, C and A, B highlighted, B moves first,
-                // giving A, C, B, then C, A, B.
+                // Rows move starting from the lowest in the list, and a bottom row stays, as does a
+                // row over one that stayed. Example: with A, B, C and A, B highlighted, B moves
+                // first, giving A, C, B, then C, A, B.
                 _extensionSheets = FilterViewDt.SelectedItems.Cast<ViewExtensionSheet>()
-                    .OrderByDescending(s => s.SheetNumber, new SemiNumericComparer())
+                    .OrderByDescending(s => _viewModel.AllViewsData.IndexOf(s))
                     .ToList();
+                var bottom = _viewModel.AllViewsData.Count - 1;
                 foreach (var selectView in _extensionSheets)
                 {
                     var currentIdx = _viewModel.AllViewsData.IndexOf(selectView);
-                    if (currentIdx < _viewModel.AllViewsData.Count - 1)
+                    if (currentIdx < bottom)
                         _viewModel.AllViewsData.Move(currentIdx, currentIdx + 1);
+                    else bottom--;
                 }
             }
             else
@@ -209,14 +215,14 @@ namespace LanvoRo.Sheets
         {
             MoveUpMulti();
             _viewModel.AllViewsExtension = _viewModel.AllViewsData.ToList();
-            FilterViewDt.SelectedItems.Add(_extensionSheets);
+            _extensionSheets?.ForEach(sheet => FilterViewDt.SelectedItems.Add(sheet));
         }
 
         private void MoveDownGen_Click(object sender, RoutedEventArgs e)
         {
             MoveDownMulti();
             _viewModel.AllViewsExtension = _viewModel.AllViewsData.ToList();
-            FilterViewDt.SelectedItems.Add(_extensionSheets);
+            _extensionSheets?.ForEach(sheet => FilterViewDt.SelectedItems.Add(sheet));
         }
 
         private void ResetGen_Click(object sender, RoutedEventArgs e)
@@ -268,6 +274,7 @@ namespace LanvoRo.Sheets
             {
                 waiting.Close();
                 MyMsgBox.Show(ex.ToString(), "LanvoRo Notification!");
+                return Result.Failed;
             }
 
             new PluginActivityService(uiApp, "SheetAss");

@@ -2,8 +2,8 @@
  * Creates or reuses a shared parameter in a file under the user's Documents folder and binds it as
  * an instance parameter to one category of the active document. If the file is missing, it is
  * created empty and then set as the application's shared parameter file. Within that file, the
- * group and definition are looked up by name and created only when missing. Any exception is shown
- * in a message box, and the method returns false on every path.
+ * group and definition are looked up by name and created only when missing. The method returns true
+ * once the binding is inserted; any exception is shown in a message box and it returns false.
  */
 using LanvoRo.LanvoRoMessageBox;
 using Autodesk.Revit.ApplicationServices;
@@ -58,6 +58,7 @@ namespace LanvoRo.Sheets
                 // Changing parameter bindings modifies the document, so callers must already have
                 // a transaction running, because this method starts none.
                 uidoc.Application.ActiveUIDocument.Document.ParameterBindings.Insert(definition, binding);
+                return true;
             }
             catch (Exception ex)
             {

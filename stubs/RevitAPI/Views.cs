@@ -378,7 +378,7 @@ public class Viewport : Element
 
     internal override Parameter BuiltIn(BuiltInParameter p) => p switch
     {
-        BuiltInParameter.VIEWPORT_DETAIL_NUMBER or BuiltInParameter.VIEWER_DETAIL_NUMBER =>
+        BuiltInParameter.VIEWPORT_DETAIL_NUMBER =>
             Parameter.Of(this, p, StorageType.String, () => DetailNumber, v => DetailNumber = (string)v),
         BuiltInParameter.VIEWPORT_SHEET_NUMBER => Parameter.Of(this, p, StorageType.String, () => Sheet.SheetNumber),
         BuiltInParameter.VIEW_FAMILY => Parameter.Of(this, p, StorageType.String, () => View.FamilyName),

@@ -63,6 +63,22 @@ public class SheetAssistantTests
     }
 
     [Fact]
+    public void ReNameMode2_NamesEachSheetAfterItsOwnViewsPastASheetOfLegendsOnly()
+    {
+        var t = new TestDocument();
+        var legendsOnly = t.Sheet("A1", "Keys");
+        var plans = t.Sheet("A2");
+        t.Place(legendsOnly, t.View(ViewType.Legend, "Key"));
+        t.Place(plans, t.View(ViewType.FloorPlan, "Plan 1"));
+        t.Place(plans, t.View(ViewType.FloorPlan, "Plan 2"));
+        var vm = new RevitSheetAssistantVm(t.UiApp) { SheetName = true, LinkValue = "+", SelectedSheets = [legendsOnly, plans] };
+
+        vm.ReNameMode2();
+
+        Assert.Equal(["Keys", "Plan 1+ Plan 2"], new[] { legendsOnly, plans }.Select(s => s.Name));
+    }
+
+    [Fact]
     public void SheetOrdinalNumber_NumbersTheSheetsAndOpensANewSheetList()
     {
         var t = new TestDocument();
