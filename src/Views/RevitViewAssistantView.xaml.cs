@@ -244,14 +244,14 @@ public class RevitViewAssistantVm : Others.ViewModelBase
             if (!sourceView.ViewDirection.IsAlmostEqualTo(targetView.ViewDirection) &&
                 !sourceView.ViewDirection.IsAlmostEqualTo(targetView.ViewDirection.Negate()))
                 continue;
+            // An assigned template can control crop settings, so it is detached for the edit
+            // and restored afterwards, also when the edit fails.
+            var orignalTemplate = targetView.ViewTemplateId;
+            var changeTemplate = orignalTemplate != ElementId.InvalidElementId;
             // A failure on one view is reported and the loop continues, so the remaining views are
             // still changed and committed.
             try
             {
-                // An assigned template can control crop settings, so it is detached for the edit
-                // and restored afterwards.
-                var orignalTemplate = targetView.ViewTemplateId;
-                var changeTemplate = orignalTemplate != ElementId.InvalidElementId;
                 if (changeTemplate)
                     targetView.ViewTemplateId = ElementId.InvalidElementId;
 
@@ -293,6 +293,8 @@ public class RevitViewAssistantVm : Others.ViewModelBase
             }
             catch (Exception ex)
             {
+                if (changeTemplate)
+                    targetView.ViewTemplateId = orignalTemplate;
                 LanvoRoMessageBox.MyMsgBox.Show(
                     "Cannot copy crop box to " + targetView.Name + ":\n" + ex.Message, "LanvoRo Notification!");
             }
@@ -320,12 +322,13 @@ public class RevitViewAssistantVm : Others.ViewModelBase
                     SelectedViews.Select(v => v.CropBoxVisible = false).ToList();
                 }
 
-                // Exceptions are only logged, and the transaction is committed either way.
+                // Exceptions are logged and shown, and the transaction is committed either way.
                 Doc.Regenerate();
             }
             catch (Exception e)
             {
                 Debug.WriteLine(e);
+                LanvoRoMessageBox.MyMsgBox.Show("Cannot switch the crop region:\n" + e.Message, "LanvoRo Notification!");
             }
 
             transaction.Commit();
@@ -466,12 +469,13 @@ public class RevitViewAssistantVm : Others.ViewModelBase
             transaction.Start("View Scale");
             try
             {
-                // ToList forces the lazy Select to assign ScaleValue to every view. Any exception
-                // is swallowed and the transaction is still committed.
+                // ToList forces the lazy Select to assign ScaleValue to every view. An exception
+                // stops it with a message, and the transaction is still committed.
                 SelectedViews.Select(v => v.Scale = ScaleValue).ToList();
             }
-            catch
+            catch (Exception e)
             {
+                LanvoRoMessageBox.MyMsgBox.Show("Cannot set the view scale:\n" + e.Message, "LanvoRo Notification!");
             }
 
             transaction.Commit();
@@ -499,7 +503,8 @@ public class RevitViewAssistantVm : Others.ViewModelBase
 
     public void SetViewTemplate()
     {
-        if (ViewTemplate)
+        // With no template in the model none is chosen, and nothing is set.
+        if (ViewTemplate && ViewTemplates.Contains(SeViewTemplate))
         {
             using Transaction transaction = new(Doc);
             transaction.Start("Set View Template");

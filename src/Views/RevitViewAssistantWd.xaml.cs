@@ -29,6 +29,10 @@ public partial class RevitViewAssistantWd
 
 
     private readonly bool clickOK;
+    /// <summary>
+    /// Set when an Apply fails; that Apply has already closed the window.
+    /// </summary>
+    private bool applyFailed;
 
     private readonly string LanvoRoWarning = "LanvoRo - WARNING";
     /// <summary>
@@ -87,6 +91,7 @@ public partial class RevitViewAssistantWd
         }
         catch (System.Exception ex)
         {
+            applyFailed = true;
             Close();
             new ShowError(ex).Show();
         }
@@ -95,13 +100,13 @@ public partial class RevitViewAssistantWd
     private void btnSave_Click(object sender, RoutedEventArgs e)
     {
         // clickOK is only ever set to false, so OK always applies first, then closes with
-        // DialogResult true, even when no view was checked.
+        // DialogResult true, even when no view was checked, unless the Apply failed.
         if (!clickOK)
         {
             btnOk_Click(sender, e);
         }
 
-        DialogResult = true;
+        if (!applyFailed) DialogResult = true;
     }
 
     private void ColorPicker(object sender, RoutedEventArgs e)
@@ -204,9 +209,8 @@ public partial class RevitViewAssistantWd
             {
                 try
                 {
-                    // The item's FilterView index is used as the grid's item index, which holds
-                    // only while the grid shows FilterView unsorted.
-                    var indexRow = _viewModel.FilterView.IndexOf(sheet);
+                    // The item's index in the grid's items, which follow any column sort.
+                    var indexRow = FilterViewDt.Items.IndexOf(sheet);
                     var row = GetRow(indexRow);
                     var cell = FilterViewDt.GetCell(row, colNameIndex);
                     var presenter = cell.Content as ContentPresenter;

@@ -86,6 +86,10 @@ public class ViewAssistantTests
         var t = new TestDocument();
         var chosen = t.View(ViewType.FloorPlan, "P1");
         var other = t.View(ViewType.FloorPlan, "P2");
+        var beforeAnyTemplate = Vm(t, chosen);
+        beforeAnyTemplate.ViewTemplate = true;
+        beforeAnyTemplate.SetViewTemplate();
+        Assert.Equal(ElementId.InvalidElementId, chosen.ViewTemplateId);
         var templates = t.Edit(() => new[] { chosen.CreateViewTemplate(), other.CreateViewTemplate() });
 
         var vm = Vm(t, chosen);
