@@ -54,7 +54,7 @@ public partial class AlignSchWd : Window
             .WhereElementIsNotElementType()
             .Cast<ScheduleSheetInstance>()
             .Count(instance => !instance.IsTitleblockRevisionSchedule);
-        _viewModel.FilterSheets2(_viewModel.TargetViewSheet);
+        _viewModel.FilterSheetsBySchedules(_viewModel.TargetViewSheet);
         NoMatch.Visibility = _viewModel.AllViewsData.Any() ? Visibility.Collapsed : Visibility.Visible;
     }
 

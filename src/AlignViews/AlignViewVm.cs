@@ -1,11 +1,11 @@
 /*
  * Copies the layout of a reference sheet onto other sheets inside one Revit transaction, and
- * builds the list of candidate sheets offered for selection. FilterSheets or FilterSheets2 first
- * trims AllView and refills AllViewsData with preselected wrappers. The mode methods then read
- * SelectedSheets and TargetViewSheet, which must be set before they run. Views are paired between
- * sheets by position after SortViews orders them, while schedules are paired in the order the
- * collector returns them. ViewTitle decides whether title offsets and line lengths are copied
- * along with viewport centers.
+ * builds the list of candidate sheets offered for selection. FilterSheets or
+ * FilterSheetsBySchedules first trims AllView and refills AllViewsData with preselected wrappers.
+ * The mode methods then read SelectedSheets and TargetViewSheet, which must be set before they
+ * run. Views are paired between sheets by position after SortViews orders them, while schedules
+ * are paired in the order the collector returns them. ViewTitle decides whether title offsets and
+ * line lengths are copied along with viewport centers.
  */
 using System;
 using System.Collections.Generic;
@@ -78,7 +78,7 @@ public class AlignViewVm : ViewModelBase
     /// Works like FilterSheets, but matches on the schedule count from the Doc-aware wrapper, and
     /// AllView itself keeps every remaining sheet; only the displayed list is filtered.
     /// </summary>
-    public void FilterSheets2(ViewSheet targetSheet)
+    public void FilterSheetsBySchedules(ViewSheet targetSheet)
     {
         var defaultSheet = AllView.SingleOrDefault(sheet => sheet.SheetNumber == targetSheet.SheetNumber);
         AllView.Remove(defaultSheet);

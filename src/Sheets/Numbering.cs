@@ -87,13 +87,13 @@ public partial class RenameSection : Window
             if (_viewModel.UniqueName)
                 _viewModel.SectionMode();
             else
-                _viewModel.SectionMode2();
+                _viewModel.SectionModePerSheet();
 
             clickOK = true;
 
             // The list is refreshed and given back to the grid so the new names show, and settings
             // are saved only after the rename succeeds.
-            _viewModel.RefreshView2();
+            _viewModel.RefreshSectionViews();
             FilterViewDt.ItemsSource = _viewModel.AllSectionViewsData;
             _viewModel.SaveSetting();
             _viewModel.SelectNone = true;

@@ -25,8 +25,8 @@ public class RevitSheetAssistantVm : ViewModelBase
 {
     #region PARAMETER
     /// <summary>
-    /// Temporary suffix that SectionMode2 appends to detail numbers and view names so the interim
-    /// values differ from the final ones. The last pass strips exactly one trailing character, so
+    /// Temporary suffix that SectionModePerSheet appends to detail numbers and view names so the
+    /// interim values differ from the final ones. The last pass strips exactly one trailing character, so
     /// this must stay one character long.
     /// </summary>
     private const string _me = "M";
@@ -45,8 +45,8 @@ public class RevitSheetAssistantVm : ViewModelBase
     public List<ViewExtension> AllSectionViewsExt{ get; set; } = [];
     public List<ViewExtensionSheet> SelectedViewsExtension { get; set; } = [];
     /// <summary>
-    /// Sole input of SectionMode and SectionMode2. Both read each entry's ViewSheetData as a sheet
-    /// number.
+    /// Sole input of SectionMode and SectionModePerSheet. Both read each entry's ViewSheetData as a
+    /// sheet number.
     /// </summary>
     public List<ViewExtension> SelectedSectionViewsExtension { get; set; } = [];
     public List<string> AllViewName{ get; set; }
@@ -197,7 +197,7 @@ public class RevitSheetAssistantVm : ViewModelBase
         UiDoc = uiapp.ActiveUIDocument;
         Doc = UiDoc.Document;
         RefreshView();
-        RefreshView2();   
+        RefreshSectionViews();   
         SheetNumber = "A-01";
         SectionName = "SECTION";
         SectionSymbol = "A1";
@@ -271,7 +271,7 @@ public class RevitSheetAssistantVm : ViewModelBase
         }
     }
     
-    public void RefreshView2()
+    public void RefreshSectionViews()
     {
         AllSectionView = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<View>()
             .Where(view => view.ViewType == ViewType.Section)
@@ -496,7 +496,7 @@ public class RevitSheetAssistantVm : ViewModelBase
     /// Renumbers only the selected section views, grouped by ViewSheetData. Numbering restarts from
     /// SectionSymbol in each group, while the view-name counter temp runs on across all groups.
     /// </summary>
-    public void SectionMode2()
+    public void SectionModePerSheet()
     {
         if (!SelectedSectionViewsExtension.Any())
         {
@@ -605,7 +605,7 @@ public class RevitSheetAssistantVm : ViewModelBase
     /// Names sheets after the views placed on them, joined with LinkValue plus a space. Views "Plan
     /// 1" and "Plan 2" with "/" give "Plan 1/ Plan 2".
     /// </summary>
-    public void ReNameMode2()
+    public void ReNameModeByViewNames()
     {
         if (!SheetName) return;
         var allViewsCollection = new List<Element>();

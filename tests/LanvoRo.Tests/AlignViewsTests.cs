@@ -30,7 +30,7 @@ public class AlignViewsTests
     }
 
     [Fact]
-    public void FilterSheets2_CountsSchedulesButNotTitleBlockRevisionSchedules()
+    public void FilterSheetsBySchedules_CountsSchedulesButNotTitleBlockRevisionSchedules()
     {
         var t = new TestDocument();
         var schedule = t.View(ViewType.Schedule, "Doors");
@@ -49,7 +49,7 @@ public class AlignViewsTests
             AllView = new FilteredElementCollector(t.Doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>().ToList(),
             TargetScheduleCount = 1
         };
-        vm.FilterSheets2(target);
+        vm.FilterSheetsBySchedules(target);
 
         Assert.Equal(["A2", "A3"], vm.AllViewsData.Select(row => row.SheetNumber));
         Assert.All(vm.AllViewsData, row => Assert.True(row.IsSelected));

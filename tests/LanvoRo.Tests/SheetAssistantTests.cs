@@ -63,7 +63,7 @@ public class SheetAssistantTests
     }
 
     [Fact]
-    public void ReNameMode2_NamesEachSheetAfterItsOwnViewsPastASheetOfLegendsOnly()
+    public void ReNameModeByViewNames_NamesEachSheetAfterItsOwnViewsPastASheetOfLegendsOnly()
     {
         var t = new TestDocument();
         var legendsOnly = t.Sheet("A1", "Keys");
@@ -73,7 +73,7 @@ public class SheetAssistantTests
         t.Place(plans, t.View(ViewType.FloorPlan, "Plan 2"));
         var vm = new RevitSheetAssistantVm(t.UiApp) { SheetName = true, LinkValue = "+", SelectedSheets = [legendsOnly, plans] };
 
-        vm.ReNameMode2();
+        vm.ReNameModeByViewNames();
 
         Assert.Equal(["Keys", "Plan 1+ Plan 2"], new[] { legendsOnly, plans }.Select(s => s.Name));
     }
