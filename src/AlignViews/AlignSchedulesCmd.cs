@@ -26,14 +26,13 @@ namespace LanvoRo.AlignViews
         {
             var uiapp = commandData.Application;
             var uidoc = uiapp.ActiveUIDocument;
-            var app = uiapp.Application;
             var doc = uidoc.Document;
             if (doc.IsFamilyDocument)
             {
                 MyMsgBox.Show("The add-in cannot be used in Family Document!", "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.None);
                 return Result.Failed;
             }
-            var Application = uiapp.MainWindowHandle;
+            var revitWindow = uiapp.MainWindowHandle;
             WaitingWindow waitingWindow = new WaitingWindow();
             waitingWindow.Show();
             try 
@@ -43,12 +42,12 @@ namespace LanvoRo.AlignViews
                     transGr.Start("AlignScheduleTransGr");
                     // AlignViewVm is shared with the view alignment command; only the window built
                     // on it differs.
-                    var curSheetInfo = new AlignViewVm(uiapp);
-                    var alignSchsWd = new AlignSchWd(curSheetInfo);
+                    var viewModel = new AlignViewVm(uiapp);
+                    var alignSchsWd = new AlignSchWd(viewModel);
                     // Parents the dialog to the main window so it stays in front of it.
                     new WindowInteropHelper(alignSchsWd)
                     {
-                        Owner = Application
+                        Owner = revitWindow
                     };
                     waitingWindow.Close();
                     var dialogResult = alignSchsWd.ShowDialog();

@@ -25,14 +25,13 @@ namespace LanvoRo.AlignViews
         {
             var uiapp = commandData.Application;
             var uidoc = uiapp.ActiveUIDocument;
-            var app = uiapp.Application;
             var doc = uidoc.Document;
             if (doc.IsFamilyDocument)
             {
                 MyMsgBox.Show("The add-in cannot be used in Family Document!", "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.None);
                 return Result.Failed;
             }
-            var Application = uiapp.MainWindowHandle;
+            var revitWindow = uiapp.MainWindowHandle;
             WaitingWindow waitingWindow = new WaitingWindow();
             waitingWindow.Show();
             try
@@ -40,13 +39,13 @@ namespace LanvoRo.AlignViews
                 using (TransactionGroup transGr = new TransactionGroup(doc))
                 {
                     transGr.Start("AlignViewTransGr");
-                    var curSheetInfo = new AlignViewVm(uiapp);
-                    var alignViewWd = new AlignViewWd(curSheetInfo);
+                    var viewModel = new AlignViewVm(uiapp);
+                    var alignViewWd = new AlignViewWd(viewModel);
                     // Setting the owner to the main window handle keeps the dialog in front of the
                     // main window and tied to it.
                     new WindowInteropHelper(alignViewWd)
                     {
-                        Owner = Application
+                        Owner = revitWindow
                     };
                     waitingWindow.Close();
                     var dialogResult = alignViewWd.ShowDialog();

@@ -27,7 +27,6 @@ namespace LanvoRo.AlignViews
         {
             UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
             if (doc.IsFamilyDocument)
             {
@@ -81,9 +80,9 @@ namespace LanvoRo.AlignViews
             // Finds elements whose ID_PARAM value equals the view's id and returns the first one
             // that is not the view itself, used as its crop element; null when no other element
             // matches.
-            var pvp = new ParameterValueProvider(new ElementId((long)BuiltInParameter.ID_PARAM));
-            var fiderFor = new FilterElementIdRule(pvp, new FilterNumericEquals(), view.Id);
-            var parameterFilter = new ElementParameterFilter(fiderFor);
+            var provider = new ParameterValueProvider(new ElementId(BuiltInParameter.ID_PARAM));
+            var idRule = new FilterElementIdRule(provider, new FilterNumericEquals(), view.Id);
+            var parameterFilter = new ElementParameterFilter(idRule);
             return new FilteredElementCollector(view.Document)
                 .WherePasses(parameterFilter).ToElementIds().FirstOrDefault(a => a.ToString() != view.Id.ToString());
         }

@@ -24,7 +24,6 @@ namespace LanvoRo.Quick_Crop_View
         {
             var uiapp = commandData.Application;
             var uidoc = uiapp.ActiveUIDocument;
-            var app = uiapp.Application;
             var doc = uidoc.Document;
 
             if (doc.IsFamilyDocument)
@@ -99,8 +98,8 @@ namespace LanvoRo.Quick_Crop_View
                     // The crop box Transform maps crop-box coordinates to model coordinates, so
                     // its inverse brings the picked model points into the crop box's frame, where
                     // X and Y run across the view.
-                    Transform t2 = currentCropBox.Transform;
-                    Transform viewInverse = t2.Inverse;
+                    Transform cropTransform = currentCropBox.Transform;
+                    Transform viewInverse = cropTransform.Inverse;
 
                     XYZ v1 = viewInverse.OfPoint(pickedBox.Min);
                     XYZ v2 = viewInverse.OfPoint(pickedBox.Max);
@@ -121,17 +120,17 @@ namespace LanvoRo.Quick_Crop_View
                     // the crop region.
                     BoundingBoxXYZ newCropBox = new BoundingBoxXYZ
                     {
-                        Transform = t2,
+                        Transform = cropTransform,
                         Min = new XYZ(minX, minY, minZ),
                         Max = new XYZ(maxX, maxY, maxZ)
                     };
 
                     // 3. Sửa lỗi Crop Region: Xóa shape (hình crop) đang tồn tại nếu có
                     // Vì cập nhật CropBox mà giữ nguyên shape bo góc cũ thì kích thước sẽ bị sai
-                    ViewCropRegionShapeManager scm = activeView.GetCropRegionShapeManager();
-                    if (scm.CanHaveShape)
+                    ViewCropRegionShapeManager shapeManager = activeView.GetCropRegionShapeManager();
+                    if (shapeManager.CanHaveShape)
                     {
-                        scm.RemoveCropRegionShape();
+                        shapeManager.RemoveCropRegionShape();
                     }
 
                     // 4. Bật Crop Visibility & Gán giá trị

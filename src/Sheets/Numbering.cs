@@ -221,34 +221,34 @@ public class RenameSectionCmd : IExternalCommand
 
         // The waiting window stays up while RevitSheetAssistantVm is constructed and is closed
         // just before the dialog is shown.
-        var window = new WaitingWindow();
-        window.Show();
+        var waitingWindow = new WaitingWindow();
+        waitingWindow.Show();
 
         try
         {
-            using var transGroup2 = new TransactionGroup(rvtDoc);
-            transGroup2.Start("Section");
+            using var transGroup = new TransactionGroup(rvtDoc);
+            transGroup.Start("Section");
 
-            var revisionsWnd =
+            var dialog =
                 new RenameSection(
                     new RevitSheetAssistantVm(uiApp));
 
             // Sets the Revit main window as the owner of the WPF dialog through its native handle.
-            new System.Windows.Interop.WindowInteropHelper(revisionsWnd) { Owner = hWnd };
+            new System.Windows.Interop.WindowInteropHelper(dialog) { Owner = hWnd };
 
-            window.Close();
+            waitingWindow.Close();
 
-            var result = revisionsWnd.ShowDialog();
+            var result = dialog.ShowDialog();
 
             if (result == false) return Result.Cancelled;
 
             // Assimilate merges every transaction committed while the dialog was open into a
             // single undo entry.
-            transGroup2.Assimilate();
+            transGroup.Assimilate();
         }
         catch (Exception e)
         {
-            window.Close();
+            waitingWindow.Close();
             MyMsgBox.Show(e.ToString(),
                 "LanvoRo Notification!",
                 MessageBoxButton.OK, MessageBoxImage.None);
@@ -408,31 +408,31 @@ public class CopyLsCmd : IExternalCommand
         // then Assimilate only when the dialog returns true; the group and the log name the copy.
         var hWnd = uiApp.MainWindowHandle;
 
-        var window = new WaitingWindow();
-        window.Show();
+        var waitingWindow = new WaitingWindow();
+        waitingWindow.Show();
 
         try
         {
-            using var transGroup2 = new TransactionGroup(rvtDoc);
-            transGroup2.Start("Copy Legends or Schedules");
+            using var transGroup = new TransactionGroup(rvtDoc);
+            transGroup.Start("Copy Legends or Schedules");
 
-            var revisionsWnd =
+            var dialog =
                 new CopyLsWd(
                     new RevitSheetAssistantVm(uiApp));
 
-            new System.Windows.Interop.WindowInteropHelper(revisionsWnd) { Owner = hWnd };
+            new System.Windows.Interop.WindowInteropHelper(dialog) { Owner = hWnd };
 
-            window.Close();
+            waitingWindow.Close();
 
-            var result = revisionsWnd.ShowDialog();
+            var result = dialog.ShowDialog();
 
             if (result == false) return Result.Cancelled;
 
-            transGroup2.Assimilate();
+            transGroup.Assimilate();
         }
         catch (Exception e)
         {
-            window.Close();
+            waitingWindow.Close();
             new ShowError(e);
             return Result.Failed;
         }

@@ -145,8 +145,8 @@ namespace LanvoRo.Sheets
 
         private void SelectBySheetSet()
         {
-            var x = _viewModel.ViewSheetSets[_viewModel.SheetSetList.IndexOf(_viewModel.SelectedSheetSet)];
-            var viewSheets = x.Views;
+            var sheetSet = _viewModel.ViewSheetSets[_viewModel.SheetSetList.IndexOf(_viewModel.SelectedSheetSet)];
+            var viewSheets = sheetSet.Views;
 
             var sheetList = new List<ViewExtensionSheet>();
             foreach (var v in viewSheets)
@@ -252,27 +252,27 @@ namespace LanvoRo.Sheets
 
             // The waiting window stays up while the view model and dialog are built, and it is
             // closed before the dialog shows.
-            var waiting = new WaitingWindow();
-            waiting.Show();
+            var waitingWindow = new WaitingWindow();
+            waitingWindow.Show();
             try
             {
-                using (var tg = new TransactionGroup(doc))
+                using (var transGroup = new TransactionGroup(doc))
                 {
-                    tg.Start("SheetAss");
+                    transGroup.Start("SheetAss");
                     var wpfWindow = new RevitSheetAssistantWd(new RevitSheetAssistantVm(uiApp));
                     new WindowInteropHelper(wpfWindow).Owner = hWndRevit;
-                    waiting.Close();
+                    waitingWindow.Close();
 
                     // Returning here disposes the group without assimilating it, so Revit rolls
                     // back every transaction the dialog committed. Closing the window with its
                     // title-bar button also yields false.
                     if (wpfWindow.ShowDialog() == false) return Result.Cancelled;
-                    tg.Assimilate();
+                    transGroup.Assimilate();
                 }
             }
             catch (Exception ex)
             {
-                waiting.Close();
+                waitingWindow.Close();
                 MyMsgBox.Show(ex.ToString(), "LanvoRo Notification!");
                 return Result.Failed;
             }

@@ -19,7 +19,6 @@ using LanvoRo.LanvoRoConnect;
 using LanvoRo.LanvoRoMessageBox;
 using LanvoRo.Others;
 using LanvoRo.ThisApp;
-using Application = Autodesk.Revit.ApplicationServices.Application;
 
 namespace LanvoRo.Views;
 
@@ -39,8 +38,8 @@ public partial class RevitViewAssistantWd
     /// Success and failure counts of the latest delete or rename; both are reset when either
     /// starts.
     /// </summary>
-    private int count1 = 0;
-    private int count2 = 0;
+    private int doneCount = 0;
+    private int failedCount = 0;
 
     public RevitViewAssistantWd(RevitViewAssistantVm viewModel)
     {
@@ -129,9 +128,9 @@ public partial class RevitViewAssistantWd
         // If Select All is already checked its Checked event does not fire again, so the loop
         // checks every rebuilt row itself.
         SelectAll.IsChecked = true;
-        foreach (var variable in _viewModel.FilterView)
+        foreach (var row in _viewModel.FilterView)
         {
-            variable.IsSelected = true;
+            row.IsSelected = true;
         }
     }
 
@@ -153,14 +152,14 @@ public partial class RevitViewAssistantWd
         {
             using var trans = new Transaction(_viewModel.Doc);
             trans.Start("Delete Views");
-            count1 = count2 = 0;
+            doneCount = failedCount = 0;
             // Each Delete is tried on its own so one failure does not stop the rest of the loop.
-            foreach (var sheet in _viewModel.SelectedViews)
+            foreach (var view in _viewModel.SelectedViews)
             {
                 try
                 {
-                    _viewModel.Doc.Delete(sheet.Id);
-                    count1++;
+                    _viewModel.Doc.Delete(view.Id);
+                    doneCount++;
                 }
                 catch (System.Exception ex)
                 {
@@ -170,7 +169,7 @@ public partial class RevitViewAssistantWd
                     if (ex is not InvalidObjectException)
                     {
                         _ = new AutoClosingMessageBox("Deleting all open views in a project is not allowed!", LanvoRoWarning, 2000);
-                        count2++;
+                        failedCount++;
                     }
                 }
             }
@@ -181,7 +180,7 @@ public partial class RevitViewAssistantWd
             _viewModel.FilterViews();
             FilterViewDt.ItemsSource = _viewModel.FilterView;
             _viewModel.SelectNone = true;
-            MyMsgBox.Show($"{count1} views were deleted\n{count2} views can not be deleted");
+            MyMsgBox.Show($"{doneCount} views were deleted\n{failedCount} views can not be deleted");
         }
     }
 
@@ -204,13 +203,13 @@ public partial class RevitViewAssistantWd
             // reordering columns breaks this lookup.
             var colNameIndex = 3;
             trans.Start("Rename Sheet");
-            count1 = count2 = 0;
-            foreach (var sheet in viewList)
+            doneCount = failedCount = 0;
+            foreach (var item in viewList)
             {
                 try
                 {
                     // The item's index in the grid's items, which follow any column sort.
-                    var indexRow = FilterViewDt.Items.IndexOf(sheet);
+                    var indexRow = FilterViewDt.Items.IndexOf(item);
                     var row = GetRow(indexRow);
                     var cell = FilterViewDt.GetCell(row, colNameIndex);
                     var presenter = cell.Content as ContentPresenter;
@@ -219,19 +218,19 @@ public partial class RevitViewAssistantWd
                     var textbox = (TextBox)dataTemplate.FindName("ViewName", presenter);
                     if (textbox != null)
                     {
-                        sheet.View.Name = textbox.Text;
-                        count1++;
+                        item.View.Name = textbox.Text;
+                        doneCount++;
                     }
                 }
                 catch(System.Exception ex)
                 {
-                    count2++;
-                    MyMsgBox.Show("Can not rename view: " + sheet.Name + "\n" + ex.Message);
+                    failedCount++;
+                    MyMsgBox.Show("Can not rename view: " + item.Name + "\n" + ex.Message);
                 }
             }
 
             trans.Commit();
-            MyMsgBox.Show($"{count1} views were renamed\n{count2} can not be renamed");
+            MyMsgBox.Show($"{doneCount} views were renamed\n{failedCount} can not be renamed");
         }
     }
 
@@ -294,17 +293,17 @@ public partial class RevitViewAssistantWd
 
     private void SelectAll_Checked(object sender, RoutedEventArgs e)
     {
-        foreach (var variable in _viewModel.FilterView)
+        foreach (var row in _viewModel.FilterView)
         {
-            variable.IsSelected = true;
+            row.IsSelected = true;
         }
     }
 
     private void SelectNone_Checked(object sender, RoutedEventArgs e)
     {
-        foreach (var variable in _viewModel.FilterView)
+        foreach (var row in _viewModel.FilterView)
         {
-            variable.IsSelected = false;
+            row.IsSelected = false;
         }
     }
 }
@@ -317,7 +316,6 @@ public class RevitViewAssistantCmd : IExternalCommand
         {
             UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
             // Family documents are rejected before any transaction group starts.
@@ -327,16 +325,16 @@ public class RevitViewAssistantCmd : IExternalCommand
                 return Result.Failed;
             }
 
-            using (var regenTrans = new TransactionGroup(doc))
+            using (var transGroup = new TransactionGroup(doc))
             {
-                regenTrans.Start("RevitViewAssistantTransGr");
+                transGroup.Start("RevitViewAssistantTransGr");
                 var viewModel = new RevitViewAssistantVm(uiapp);
                 var viewModelWindow = new RevitViewAssistantWd(viewModel);
                 new WindowInteropHelper(viewModelWindow).Owner = uiapp.MainWindowHandle;
                 // Returning here disposes the started group without assimilating, rolling back
                 // everything committed while the window was open.
                 if (viewModelWindow.ShowDialog() == false) return Result.Cancelled;
-                regenTrans.Assimilate();
+                transGroup.Assimilate();
             }
 
             // Activity is recorded only after OK; the constructor is called for its effect alone.
