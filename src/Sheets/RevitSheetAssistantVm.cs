@@ -29,7 +29,7 @@ public class RevitSheetAssistantVm : ViewModelBase
     /// interim values differ from the final ones. The last pass strips exactly one trailing character, so
     /// this must stay one character long.
     /// </summary>
-    private const string _me = "M";
+    private const string TempSuffix = "M";
     public Application App;
     public Document Doc;
     public UIApplication UiApp;
@@ -242,9 +242,9 @@ public class RevitSheetAssistantVm : ViewModelBase
         // The collection is emptied and refilled rather than replaced, so the same instance stays
         // in use.
         AllViewsData.Clear();
-        foreach (var dt in AllViewsExtension)
+        foreach (var row in AllViewsExtension)
         {
-            AllViewsData.Add(dt);
+            AllViewsData.Add(row);
         }
     }
     
@@ -265,9 +265,9 @@ public class RevitSheetAssistantVm : ViewModelBase
         AllSheetName = AllViewsExtension.Select(ex => ex.NameNumber).ToList();
         
         AllViewsData.Clear();
-        foreach (var dt in AllViewsExtension)
+        foreach (var row in AllViewsExtension)
         {
-            AllViewsData.Add(dt);
+            AllViewsData.Add(row);
         }
     }
     
@@ -294,9 +294,9 @@ public class RevitSheetAssistantVm : ViewModelBase
         AllViewName = AllSectionViewsExt.Select(ex => ex.View.Name).ToList();
         
         AllSectionViewsData.Clear();
-        foreach (var dt in AllSectionViewsExt)
+        foreach (var row in AllSectionViewsExt)
         {
-            AllSectionViewsData.Add(dt);
+            AllSectionViewsData.Add(row);
         }
     }
     
@@ -318,7 +318,6 @@ public class RevitSheetAssistantVm : ViewModelBase
             return;
         }
         
-        // Check Case 1.1
         var sheetNum = new string(SheetNumber.Where(char.IsNumber).ToArray());
         // sheetNum keeps only the digits and numberLength their count, which sets the zero
         // padding. "A-01" gives digits "01", width 2 and start 1, and the non-digits form the
@@ -326,11 +325,11 @@ public class RevitSheetAssistantVm : ViewModelBase
         var numberLength = sheetNum.Length;
         if (sheetNum.Any())
         {
-            int number1 = int.Parse(sheetNum);
+            int firstNumber = int.Parse(sheetNum);
             var onlyLetters = new string(SheetNumber.Where(c => c is < '0' or > '9').ToArray());
             // Range's second argument is a count, so this yields more numbers than there are
             // sheets. The Zip calls below stop at the shorter list and use one number per sheet.
-            List<int> numbers = new(Enumerable.Range(number1, SelectedSheets.Count + number1));
+            List<int> numbers = new(Enumerable.Range(firstNumber, SelectedSheets.Count + firstNumber));
             var properties = new List<Parameter>();
             foreach (var sheet in SelectedSheets)
             {
@@ -341,7 +340,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             // Every sheet first gets a throwaway number. This frees a final number such as "A-02"
             // even when another selected sheet holds it now, since sheet numbers must be unique in
             // the document.
-            var tempList = properties.Zip(numbers, (a, b) => a.Set($"{"LanvoRo"}{b}")).ToList();
+            properties.Zip(numbers, (a, b) => a.Set($"LanvoRo{b}")).ToList();
             
             try
             {
@@ -349,19 +348,18 @@ public class RevitSheetAssistantVm : ViewModelBase
                 // A-01, A-02, A-03. When a number grows wider, for example 10 from "A-1", the zero
                 // count goes negative and the string constructor throws. The catch then redoes
                 // every sheet without padding (A-1 to A-10).
-                var renameList = properties.Zip(numbers,
+                properties.Zip(numbers,
                     (a, b) => a.Set(
                         @$"{onlyLetters}{
                             new string('0', numberLength - b.ToString().Length)}{b}")).ToList();
             }
             catch
             {
-                var renameList = properties.Zip(numbers, (a, b) => a.Set(@$"{onlyLetters}{b}")).ToList();
+                properties.Zip(numbers, (a, b) => a.Set(@$"{onlyLetters}{b}")).ToList();
             }
         }
         else
         {
-            // Case 1.2.2
             var rgx = Regex.Replace(SheetNumber, @"[\]\:{}|;<>?`~[]+", string.Empty);
             if (string.IsNullOrEmpty(rgx))
             {
@@ -386,13 +384,13 @@ public class RevitSheetAssistantVm : ViewModelBase
         
             // Same throwaway numbering as the digit case, so the final numbers cannot clash with
             // those held by other selected sheets.
-            var tempList = properties.Zip(letters, (a, b) => a.Set($"{"LanvoRo"}{b}")).ToList();
+            properties.Zip(letters, (a, b) => a.Set($"LanvoRo{b}")).ToList();
         
             try
             {
                 // A failure shows its message and returns before the commit, so disposal discards
                 // all renumbering, including the throwaway numbers.
-                var renameList = properties.Zip(letters, (a, b) => a.Set($"{remove}{b}")).ToList();
+                properties.Zip(letters, (a, b) => a.Set($"{remove}{b}")).ToList();
             }
             catch (Exception e)
             {
@@ -434,14 +432,14 @@ public class RevitSheetAssistantVm : ViewModelBase
 
         using var trans = new Transaction(Doc);
         trans.Start("ReSymbol Section View");
-        var number1 = new string(SectionSymbol.Where(char.IsNumber).ToArray());
+        var digits = new string(SectionSymbol.Where(char.IsNumber).ToArray());
         var onlyLetters = new string(SectionSymbol.Where(c => c is < '0' or > '9').ToArray());
         // Digits in SectionSymbol: the number counts up across all collected views. "A1" gives
         // A1M, A2M and so on, or A1-A1M with Ext. The trailing M keeps these interim values apart
         // from the final ones.
-        if (number1.Any()) // Case 1
+        if (digits.Any()) // Case 1
         {
-            var num = int.Parse(number1);
+            var num = int.Parse(digits);
 
             foreach (var view in vList)
             {
@@ -462,7 +460,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             var remove = onlyLetters.Remove(onlyLetters.Length - 1);
             foreach (var view in vList)
             {
-                var letter = $"";
+                var letter = "";
                 if (lastChar == '[') letter = $"Z{startChar++}";
                 else letter = (lastChar++).ToString();
 
@@ -494,7 +492,7 @@ public class RevitSheetAssistantVm : ViewModelBase
     
     /// <summary>
     /// Renumbers only the selected section views, grouped by ViewSheetData. Numbering restarts from
-    /// SectionSymbol in each group, while the view-name counter temp runs on across all groups.
+    /// SectionSymbol in each group, while the counter in the view names runs on across all groups.
     /// </summary>
     public void SectionModePerSheet()
     {
@@ -504,22 +502,22 @@ public class RevitSheetAssistantVm : ViewModelBase
             return;
         }
         
-        var groupByOrganization = SelectedSectionViewsExtension.GroupBy(ext => ext.ViewSheetData)
+        var groupsBySheet = SelectedSectionViewsExtension.GroupBy(ext => ext.ViewSheetData)
             .Select(g => g.ToList()).ToList();
         using var trans = new Transaction(Doc);
         trans.Start("ReSymbol Section View");
-        var number1 = new string(SectionSymbol.Where(char.IsNumber).ToArray());
+        var digits = new string(SectionSymbol.Where(char.IsNumber).ToArray());
         var onlyLetters = new string(SectionSymbol.Where(c => c is < '0' or > '9').ToArray());
-        var temp = 1;
-        foreach (var viewExtensions in groupByOrganization)
+        var viewCounter = 1;
+        foreach (var viewExtensions in groupsBySheet)
         {
-            if (number1.Any()) // Case 1
+            if (digits.Any()) // Case 1
             {
-                var num = int.Parse(number1);
+                var num = int.Parse(digits);
                 // First throws when no sheet has this number.
-                var obtainSheet = new FilteredElementCollector(Doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>()
+                var groupSheet = new FilteredElementCollector(Doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>()
                     .First(sheet => sheet.SheetNumber == viewExtensions.First().ViewSheetData);
-                var placedViews = obtainSheet.GetAllPlacedViews().ToList();
+                var placedViews = groupSheet.GetAllPlacedViews().ToList();
                 var allPlacedViewNumbers = new List<string>();
                 // Collects the detail numbers of the sheet's non-section views. Section views are
                 // skipped, so their own current numbers never count as taken.
@@ -533,12 +531,12 @@ public class RevitSheetAssistantVm : ViewModelBase
                 foreach (var viewExtension in viewExtensions)
                 {
                     var view = viewExtension.View;
-                    var temp1 = Ext ? $"{onlyLetters}{num}-{onlyLetters}{num}" : $"{onlyLetters}{num}"; 
+                    var detailNumber = Ext ? $"{onlyLetters}{num}-{onlyLetters}{num}" : $"{onlyLetters}{num}"; 
                     
                     // When a candidate is already used on this sheet, the user is asked. Yes stops
                     // numbering the rest of this group and moves on. Any other answer returns
                     // without commit, so disposal discards every change made so far.
-                    if (allPlacedViewNumbers.Contains(temp1))
+                    if (allPlacedViewNumbers.Contains(detailNumber))
                     {
                         var msgResult = LanvoRoMessageBox.MyMsgBox.Show(
                             $"The detail number already exists in sheet {viewExtension.ViewSheetData}, do you want to skip?\n" + 
@@ -548,10 +546,10 @@ public class RevitSheetAssistantVm : ViewModelBase
                         return;
                     }
                     
-                    // The detail number gets the _me suffix and the description gets the plain
-                    // value: "A1" with Ext off gives A1M and "SECTION A1".
-                    view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set(temp1 + _me);
-                    view.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).Set($"{SectionName} {temp1}");
+                    // The detail number gets TempSuffix and the description gets the plain value:
+                    // "A1" with Ext off gives A1M and "SECTION A1".
+                    view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set(detailNumber + TempSuffix);
+                    view.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).Set($"{SectionName} {detailNumber}");
                     num++;
                 }
             }
@@ -564,10 +562,10 @@ public class RevitSheetAssistantVm : ViewModelBase
                 foreach (var viewExtension in viewExtensions)
                 {
                     var view = viewExtension.View;
-                    var temp1 = Ext ? $"{remove}{lastChar}-{remove}{lastChar}" : $"{remove}{lastChar}";
+                    var detailNumber = Ext ? $"{remove}{lastChar}-{remove}{lastChar}" : $"{remove}{lastChar}";
 
-                    view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set($"{temp1}{_me}");
-                    view.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).Set($"{SectionName} {temp1}");
+                    view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set($"{detailNumber}{TempSuffix}");
+                    view.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).Set($"{SectionName} {detailNumber}");
                     lastChar++;
                 }
             }
@@ -580,11 +578,11 @@ public class RevitSheetAssistantVm : ViewModelBase
                 // gives "SECTION 3-(A-01)M", which the next pass trims.
                 string sheetNumber = $"-({tempSheetNumber})";
                 if (string.IsNullOrEmpty(tempSheetNumber)) sheetNumber = string.Empty;
-                view.get_Parameter(BuiltInParameter.VIEW_NAME).Set($"{SectionName} {temp++}{sheetNumber}{_me}");
+                view.get_Parameter(BuiltInParameter.VIEW_NAME).Set($"{SectionName} {viewCounter++}{sheetNumber}{TempSuffix}");
             }
             
-            // Strips the _me suffix from name and detail number as in SectionMode, from a detail
-            // number only where it carries it, so views skipped above keep theirs. The description
+            // Strips TempSuffix from name and detail number as in SectionMode, from a detail number
+            // only where it carries it, so views skipped above keep theirs. The description
             // set above is kept.
             foreach (var viewExtension in viewExtensions)
             {
@@ -592,7 +590,7 @@ public class RevitSheetAssistantVm : ViewModelBase
                 var tempTitle = view.Name;
                 var title = tempTitle.Remove(tempTitle.Length - 1);
                 var tempId = view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).AsString();
-                var id = tempId.EndsWith(_me) ? tempId.Remove(tempId.Length - 1) : tempId;
+                var id = tempId.EndsWith(TempSuffix) ? tempId.Remove(tempId.Length - 1) : tempId;
                 view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set(id);
                 view.get_Parameter(BuiltInParameter.VIEW_NAME).Set(title);
             }
@@ -633,16 +631,16 @@ public class RevitSheetAssistantVm : ViewModelBase
         }
         // Legends, schedules, panel schedules and undefined views are left out. The rest are
         // grouped by their viewport's sheet number, in order of first appearance.
-        var groupByCategory = allViewsCollection.Cast<View>().Where(view => view.ViewType != ViewType.Undefined && view.ViewType != ViewType.Legend && view.ViewType != ViewType.Schedule && view.ViewType != ViewType.PanelSchedule)
+        var groupsBySheet = allViewsCollection.Cast<View>().Where(view => view.ViewType != ViewType.Undefined && view.ViewType != ViewType.Legend && view.ViewType != ViewType.Schedule && view.ViewType != ViewType.PanelSchedule)
             .GroupBy(view => view.get_Parameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER).AsString()).Select(grp => grp.ToList()).ToList();
-        sheetCollections = sheetCollections.Where(sheet => groupByCategory.Any(views =>
+        sheetCollections = sheetCollections.Where(sheet => groupsBySheet.Any(views =>
             views[0].get_Parameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER).AsString() == sheet.SheetNumber)).ToList();
         using var trans = new Transaction(Doc);
         trans.Start("Rename Sheet");
         List<string> viewNames = [];
-        foreach (var viewId in groupByCategory)
+        foreach (var views in groupsBySheet)
         { 
-            string joinString = string.Join(LinkValue + " ", viewId.Select(view => view.Name));
+            string joinString = string.Join(LinkValue + " ", views.Select(view => view.Name));
             viewNames.Add(joinString);
         }
 
@@ -650,7 +648,7 @@ public class RevitSheetAssistantVm : ViewModelBase
         {
             // Zip stops at the shorter list. A failed assignment shows its message, and names
             // already set are still committed.
-            var rename = sheetCollections.Zip(viewNames, (df, nw) => df.Name = nw).ToList();
+            sheetCollections.Zip(viewNames, (sheet, name) => sheet.Name = name).ToList();
         }
 
         catch (Exception e)
@@ -698,14 +696,14 @@ public class RevitSheetAssistantVm : ViewModelBase
             // One view: its title on sheet, or its name when the title is empty.
             if (elemCollection.Count == 1)
             {
-                var obtainName = elemCollection.First().get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).AsString();
-                if (string.IsNullOrEmpty(obtainName))
+                var title = elemCollection.First().get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).AsString();
+                if (string.IsNullOrEmpty(title))
                 {
                     sheet.Name = elemCollection.First().Name;
                 }
                 else
                 {
-                    sheet.Name = obtainName;
+                    sheet.Name = title;
                 }
                 continue;
             }
@@ -756,9 +754,9 @@ public class RevitSheetAssistantVm : ViewModelBase
     {
         using var trans = new Transaction(Doc, "Copy Legend Schedules");
         trans.Start();
-        var obtainTarget = AllViewsExtension[AllSheetName.IndexOf(TargetSheet)].View;
-        if (Legend) CopyLegends(obtainTarget);
-        if (Schedule) CopySchedules(obtainTarget);
+        var sourceSheet = AllViewsExtension[AllSheetName.IndexOf(TargetSheet)].View;
+        if (Legend) CopyLegends(sourceSheet);
+        if (Schedule) CopySchedules(sourceSheet);
         
         trans.Commit();
     }
@@ -781,7 +779,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             {
                // Viewport.Create runs once per legend. A failure ends this sheet's copying with a
                // message, and the loop moves to the next sheet.
-               var ls = idList.Zip(posList, (id, pos) => Viewport.Create(Doc, sheet.Id, id, pos)).ToList();
+               idList.Zip(posList, (id, pos) => Viewport.Create(Doc, sheet.Id, id, pos)).ToList();
             }
             catch (Exception e)
             {
@@ -807,7 +805,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             if (sheet.SheetNumber == targetSheet.SheetNumber) continue;
             try
             {
-                var s = idList.Zip(posList, (id, pos) => ScheduleSheetInstance.Create(Doc, sheet.Id, id, pos)).ToList();
+                idList.Zip(posList, (id, pos) => ScheduleSheetInstance.Create(Doc, sheet.Id, id, pos)).ToList();
             }
             catch (Exception e)
             {
@@ -833,8 +831,8 @@ public class RevitSheetAssistantVm : ViewModelBase
             var property = SelectedSheets.FirstOrDefault().LookupParameter(parameterName);
             if (property == null)
             {
-                var creater = new SharedParameter();
-                creater.CreateSharedParameter(UiDoc, "SheetOrdinalNumber.txt", "OrdinalNumber", parameterName,
+                var sharedParameter = new SharedParameter();
+                sharedParameter.CreateSharedParameter(UiDoc, "SheetOrdinalNumber.txt", "OrdinalNumber", parameterName,
                     SpecTypeId.Int.Integer, BuiltInCategory.OST_Sheets);
             }
             
@@ -845,16 +843,16 @@ public class RevitSheetAssistantVm : ViewModelBase
             
             // These hold the last sheet's parameters after the loop. The schedule code uses only
             // their Ids to pick fields.
-            Parameter cc = null;
-            Parameter sheetnumber = null;
-            Parameter sheetname = null;
+            Parameter ordinalParameter = null;
+            Parameter sheetNumberParameter = null;
+            Parameter sheetNameParameter = null;
             foreach (var sheet in SelectedSheets)
             {
                 temp++;
-                cc = sheet.LookupParameter(parameterName);
-                sheetnumber = sheet.get_Parameter(BuiltInParameter.SHEET_NUMBER);
-                sheetname = sheet.get_Parameter(BuiltInParameter.SHEET_NAME);
-                cc.Set(temp);
+                ordinalParameter = sheet.LookupParameter(parameterName);
+                sheetNumberParameter = sheet.get_Parameter(BuiltInParameter.SHEET_NUMBER);
+                sheetNameParameter = sheet.get_Parameter(BuiltInParameter.SHEET_NAME);
+                ordinalParameter.Set(temp);
             }
  
             if (SheetList)
@@ -873,7 +871,7 @@ public class RevitSheetAssistantVm : ViewModelBase
   
                 var parameters = new List<Parameter>
                 {
-                    cc, sheetnumber, sheetname
+                    ordinalParameter, sheetNumberParameter, sheetNameParameter
                 };
                 ScheduleSortGroupField sf = null;
                 var scheduleFields = schedule.Definition.GetSchedulableFields();
@@ -887,7 +885,7 @@ public class RevitSheetAssistantVm : ViewModelBase
                     {
                         var newField = schedule.Definition.AddField(field);
                         scheduledFields.Add(newField);
-                        if (field.ParameterId == sheetnumber.Id)
+                        if (field.ParameterId == sheetNumberParameter.Id)
                         {
                             sf = new ScheduleSortGroupField(newField.FieldId);
                             schedule.Definition.AddSortGroupField(sf);
@@ -985,10 +983,10 @@ public class RevitSheetAssistantVm : ViewModelBase
                     else if (TitleLineLengthIndex == 0)
                     {
                         // length to ViewName
-                        var viewName = view.Name.Length;
-                        var vw = viewport.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER)?.AsString() ?? "1";
-                        viewName += vw.Length;
-                        var nameLength = lengthUnit + viewName * charUnit;
+                        var characterCount = view.Name.Length;
+                        var detailNumber = viewport.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER)?.AsString() ?? "1";
+                        characterCount += detailNumber.Length;
+                        var nameLength = lengthUnit + characterCount * charUnit;
                         viewport.LabelLineLength = nameLength;
                     }
                 }
@@ -1044,13 +1042,13 @@ public class RevitSheetAssistantVm : ViewModelBase
     /// Returns true when the field's ParameterId equals that of any given parameter. An exception
     /// on any parameter ends the search with false.
     /// </summary>
-    private bool CheckField(SchedulableField vs, List<Parameter> sheetPr)
+    private bool CheckField(SchedulableField field, List<Parameter> parameters)
     {
-        foreach (var v in sheetPr)
+        foreach (var parameter in parameters)
         {
             try
             {
-                if (v.Id == vs.ParameterId) return true;
+                if (parameter.Id == field.ParameterId) return true;
             }
             catch
             {
@@ -1090,13 +1088,13 @@ public class RevitSheetAssistantVm : ViewModelBase
     public void ReadSetting()
     {
         var json = File.ReadAllText(AppConfig.Instance.Paths.SheetAssistant);
-        var i = JsonConvert.DeserializeObject<SheetJsonClass>(json);
-        SheetNumber = i.SheetNumber;
-        SectionName = i.SectionName;
-        SectionSymbol = i.SectionSymbol;
-        LinkValue = i.LinkValue;
-        SeVtVisibility = i.SeVtVisibility;
-        Ext = i.Ext;
+        var settings = JsonConvert.DeserializeObject<SheetJsonClass>(json);
+        SheetNumber = settings.SheetNumber;
+        SectionName = settings.SectionName;
+        SectionSymbol = settings.SectionSymbol;
+        LinkValue = settings.LinkValue;
+        SeVtVisibility = settings.SeVtVisibility;
+        Ext = settings.Ext;
     }
 
     #endregion
