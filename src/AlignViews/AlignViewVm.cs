@@ -98,11 +98,11 @@ public class AlignViewVm : ViewModelBase
     {
         try
         {
-            using Transaction transGrp = new(Doc);
+            using Transaction transaction = new(Doc);
             // One transaction covers every sheet, so all moves are kept or none are.
-            transGrp.Start("Align Views");
+            transaction.Start("Align Views");
 
-            AlignSheetCmd(SelectedSheets, TargetViewSheet);
+            AlignSheetViewports(SelectedSheets, TargetViewSheet);
 
             var message = new List<string>();
             var i       = 0;
@@ -116,7 +116,7 @@ public class AlignViewVm : ViewModelBase
                           "LanvoRo Notification!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.None);
             // Commit runs only after the message box call returns; an exception before it leaves
             // the transaction uncommitted, and its disposal discards the moves.
-            transGrp.Commit();
+            transaction.Commit();
         }
         catch (Exception ex)
         {
@@ -132,10 +132,10 @@ public class AlignViewVm : ViewModelBase
     {
         try
         {
-            using Transaction transGrp = new(Doc);
-            transGrp.Start("Align Schedules");
+            using Transaction transaction = new(Doc);
+            transaction.Start("Align Schedules");
 
-            AlignSheetScheduleCmd(SelectedSheets, TargetViewSheet);
+            AlignSheetSchedules(SelectedSheets, TargetViewSheet);
 
             var message = new List<string>();
             var i       = 0;
@@ -147,7 +147,7 @@ public class AlignViewVm : ViewModelBase
 
             MyMsgBox.Show($"{SelectedSheets.Count} sheet are aligned:\n{string.Join(Environment.NewLine, message)}",
                           "LanvoRo Notification!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.None);
-            transGrp.Commit();
+            transaction.Commit();
         }
         catch (Exception ex)
         {
@@ -167,7 +167,7 @@ public class AlignViewVm : ViewModelBase
                     .ToList();
     }
 
-    private void AlignSheetCmd(List<ViewSheet> selectedSheets, ViewSheet targetSheet)
+    private void AlignSheetViewports(List<ViewSheet> selectedSheets, ViewSheet targetSheet)
     {
         var allTargetViewIds = SortViews(targetSheet.GetAllPlacedViews());
 
@@ -197,7 +197,7 @@ public class AlignViewVm : ViewModelBase
             // The reference sheet is left unchanged even if it was selected.
             if (sheet.Id == targetSheet.Id) continue;
 
-            var allTargetViewIdsSheet = SortViews(sheet.GetAllPlacedViews());
+            var sheetViewIds = SortViews(sheet.GetAllPlacedViews());
 
             var viewports = new FilteredElementCollector(Doc, sheet.Id)
                             .OfClass(typeof(Viewport))
@@ -205,7 +205,7 @@ public class AlignViewVm : ViewModelBase
                             .Cast<Viewport>()
                             .ToList();
 
-            var viewportsOrdered = allTargetViewIdsSheet
+            var viewportsOrdered = sheetViewIds
                                    .Select(id => viewports.FirstOrDefault(vp => vp.ViewId == id))
                                    .Where(vp => vp != null)
                                    .ToList();
@@ -231,7 +231,7 @@ public class AlignViewVm : ViewModelBase
         }
     }
 
-    private void AlignSheetScheduleCmd(List<ViewSheet> selectedSheets, ViewSheet targetSheet)
+    private void AlignSheetSchedules(List<ViewSheet> selectedSheets, ViewSheet targetSheet)
     {
         // Revision schedules belonging to the title block are excluded, so only schedules placed
         // on the sheet are paired.

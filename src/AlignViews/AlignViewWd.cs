@@ -96,7 +96,7 @@ namespace LanvoRo.AlignViews
             // and names.
             _viewModel.AllView = new FilteredElementCollector(_viewModel.Doc)
                 .OfClass(typeof(ViewSheet)).Cast<ViewSheet>().ToList();
-            var models = sender as ComboBox;
+            var comboBox = sender as ComboBox;
 
             // Matches the chosen "number - name" text back to a sheet; if two sheets have the same
             // text, the first one found wins.
@@ -138,7 +138,7 @@ namespace LanvoRo.AlignViews
             // If the list is empty and the drop-down is closed, the prompt text shows along with
             // the no-match line; if it is empty while still open, only the no-match line shows;
             // any rows hide both.
-            if (!_viewModel.AllViewsData.Any() && !models.IsDropDownOpen)
+            if (!_viewModel.AllViewsData.Any() && !comboBox.IsDropDownOpen)
             {
                 WarningText.Text = "Please select a target sheet!";
                 NoMatch.Visibility = WarningText.Visibility = Visibility.Visible;
