@@ -28,7 +28,7 @@ public class RevitViewAssistantVm : Others.ViewModelBase
     /// Template views kept in the same order as ViewTemplates, so an index into one list is valid
     /// in the other.
     /// </summary>
-    private readonly List<View> _temViews;
+    private readonly List<View> _templateViews;
     private Autodesk.Revit.DB.View _activeView;
     public List<Autodesk.Revit.DB.View> AllView;
 
@@ -86,11 +86,11 @@ public class RevitViewAssistantVm : Others.ViewModelBase
         }
 
         ScaleValue = 50;
-        // Templates are collected in collector order and never re-sorted, which keeps _temViews
-        // and ViewTemplates aligned.
-        _temViews = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<View>().Where(v => v.IsTemplate)
+        // Templates are collected in collector order and never re-sorted, which keeps
+        // _templateViews and ViewTemplates aligned.
+        _templateViews = new FilteredElementCollector(Doc).OfClass(typeof(View)).Cast<View>().Where(v => v.IsTemplate)
             .ToList();
-        ViewTemplates = _temViews.Select(v => v.Name).ToList();
+        ViewTemplates = _templateViews.Select(v => v.Name).ToList();
         SeViewTemplate = ViewTemplates.FirstOrDefault();
 
         CustomOffsetLevel = 25.0;
@@ -246,8 +246,8 @@ public class RevitViewAssistantVm : Others.ViewModelBase
                 continue;
             // An assigned template can control crop settings, so it is detached for the edit
             // and restored afterwards, also when the edit fails.
-            var orignalTemplate = targetView.ViewTemplateId;
-            var changeTemplate = orignalTemplate != ElementId.InvalidElementId;
+            var originalTemplate = targetView.ViewTemplateId;
+            var changeTemplate = originalTemplate != ElementId.InvalidElementId;
             // A failure on one view is reported and the loop continues, so the remaining views are
             // still changed and committed.
             try
@@ -261,9 +261,9 @@ public class RevitViewAssistantVm : Others.ViewModelBase
                 var p2 = sourceCrop.Max;
                 // The source corners are mapped to model coordinates and then into the target's
                 // crop frame, which lets views with different origins share the same region.
-                XYZ orignalP1 = sourceTransform.OfPoint(p1);
+                XYZ originalP1 = sourceTransform.OfPoint(p1);
                 XYZ originalP2 = sourceTransform.OfPoint(p2);
-                XYZ adjustP1 = targetTransform.Inverse.OfPoint(orignalP1);
+                XYZ adjustP1 = targetTransform.Inverse.OfPoint(originalP1);
                 XYZ adjustP2 = targetTransform.Inverse.OfPoint(originalP2);
                 // Only X and Y come from the source; the target keeps its own depth range.
                 var z1 = targetView.CropBox.Min.Z;
@@ -289,12 +289,12 @@ public class RevitViewAssistantVm : Others.ViewModelBase
                 targetView.CropBoxActive = sourceView.CropBoxActive;
                 targetView.CropBoxVisible = sourceView.CropBoxVisible;
                 if (changeTemplate)
-                    targetView.ViewTemplateId = orignalTemplate;
+                    targetView.ViewTemplateId = originalTemplate;
             }
             catch (Exception ex)
             {
                 if (changeTemplate)
-                    targetView.ViewTemplateId = orignalTemplate;
+                    targetView.ViewTemplateId = originalTemplate;
                 LanvoRoMessageBox.MyMsgBox.Show(
                     "Cannot copy crop box to " + targetView.Name + ":\n" + ex.Message, "LanvoRo Notification!");
             }
@@ -359,7 +359,7 @@ public class RevitViewAssistantVm : Others.ViewModelBase
             using var transaction = new Transaction(Doc, "Adjust Levels to Crop Region");
             transaction.Start();
 
-            // ――― Step 1. Ensure crop box is active and visible ――――――――――
+            // Ensure crop box is active and visible
             if (!view.CropBoxActive) view.CropBoxActive = true;
             if (!view.CropBoxVisible) view.CropBoxVisible = true;
 
@@ -372,7 +372,7 @@ public class RevitViewAssistantVm : Others.ViewModelBase
             var cropMaxX = bbox.Max.X;
             var adjust = offsetFeet * view.Scale;
 
-            // ――― Step 2. Collect all Level ――――――――――――――――――――――――――――――――
+            // Collect all levels
             var collector = new FilteredElementCollector(Doc, view.Id)
                 .OfClass(typeof(Level));
 
@@ -392,7 +392,7 @@ public class RevitViewAssistantVm : Others.ViewModelBase
                 if (curves[0] is not Line line)
                     continue;
 
-                // ――― Step 3. Project endpoints onto view-right direction ――――――
+                // Project endpoints onto view-right direction
                 var p0 = line.GetEndPoint(0);
                 var p1 = line.GetEndPoint(1);
                 var lineDir = line.Direction;
@@ -404,8 +404,8 @@ public class RevitViewAssistantVm : Others.ViewModelBase
                 var d0 = (p0 - origin).DotProduct(viewRight);
                 var d1 = (p1 - origin).DotProduct(viewRight);
 
-                // ――― Step 4. An end with a visible bubble is extended past the crop region
-                //            by the offset; an end without a bubble stops at the crop region.
+                // An end with a visible bubble is extended past the crop region by the offset;
+                // an end without a bubble stops at the crop region.
                 var bubbleStart = level.IsBubbleVisibleInView(DatumEnds.End0, view);
                 var bubbleEnd = level.IsBubbleVisibleInView(DatumEnds.End1, view);
 
@@ -443,7 +443,7 @@ public class RevitViewAssistantVm : Others.ViewModelBase
 
                 newLine = Autodesk.Revit.DB.Line.CreateBound(newP0, newP1);
 
-                // ――― Step 5. Resize datum in this view only ――――――――――――――
+                // Resize datum in this view only
                 try
                 {
                     // Only this view's extent changes; the level's extents in other views are left
@@ -487,12 +487,12 @@ public class RevitViewAssistantVm : Others.ViewModelBase
     /// </summary>
     public bool ColorPicker()
     {
-        ColorSelectionDialog theDialog = new();
-        ItemSelectionDialogResult retval = theDialog.Show();
+        ColorSelectionDialog dialog = new();
+        ItemSelectionDialogResult result = dialog.Show();
 
-        if (retval == ItemSelectionDialogResult.Confirmed)
+        if (result == ItemSelectionDialogResult.Confirmed)
         {
-            _color = theDialog.SelectedColor;
+            _color = dialog.SelectedColor;
             // Mirrors the Revit colour into the brush that the window shows as a swatch.
             ColorBackground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(_color.Red,
                 _color.Green, _color.Blue));
@@ -508,9 +508,9 @@ public class RevitViewAssistantVm : Others.ViewModelBase
         {
             using Transaction transaction = new(Doc);
             transaction.Start("Set View Template");
-            // Relies on _temViews and ViewTemplates sharing one order, so the chosen name's index
-            // selects the template element.
-            var viewTemplate = _temViews[ViewTemplates.IndexOf(SeViewTemplate)];
+            // Relies on _templateViews and ViewTemplates sharing one order, so the chosen name's
+            // index selects the template element.
+            var viewTemplate = _templateViews[ViewTemplates.IndexOf(SeViewTemplate)];
             // ToArray forces the lazy Select so that every assignment actually runs.
             SelectedViews.Select(v => v.ViewTemplateId = viewTemplate.Id).ToArray();
             transaction.Commit();
@@ -603,14 +603,13 @@ public class RevitViewAssistantVm : Others.ViewModelBase
     /// </summary>
     private ElementId GetCropBoxFor(View view)
     {
-        var provider = new ParameterValueProvider(new ElementId(-1002100L));
+        var provider = new ParameterValueProvider(new ElementId(BuiltInParameter.ID_PARAM));
         FilterElementIdRule rule = new(provider, new FilterNumericEquals(), view.Id);
         ElementParameterFilter filter = new(rule);
-        var list = new FilteredElementCollector(view.Document).WherePasses(filter);
-        var ff = list.ToElementIds();
+        var collector = new FilteredElementCollector(view.Document).WherePasses(filter);
+        var ids = collector.ToElementIds();
         // Ids are compared through their string form.
-        var f = ff.FirstOrDefault(a => a.ToString() != view.Id.ToString());
-        return f;
+        return ids.FirstOrDefault(a => a.ToString() != view.Id.ToString());
     }
 
     #region Properties
