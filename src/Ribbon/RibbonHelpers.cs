@@ -55,18 +55,18 @@ namespace LanvoRo.Ribbon
             var alignViewInSheetData = utils.CreatePushButtonData("AlignViewport", "Align Views", dllPath, "LanvoRo.AlignViews.AlignViewCmd", "AlignSheet.png", "Quick Align View in Sheets", AppConfig.Instance.HelperPath);
             alignViewsGroup.AddPushButton(alignViewInSheetData);
 
-            var alignSchedulelInSheetData = utils.CreatePushButtonData("AlignSchedules", "Align Schedules", dllPath, "LanvoRo.AlignViews.AlignSchedulesCmd", "AlignSheet.png", "Quick Align schedules in Sheets", AppConfig.Instance.HelperPath);
-            alignViewsGroup.AddPushButton(alignSchedulelInSheetData);
+            var alignSchedulesInSheetData = utils.CreatePushButtonData("AlignSchedules", "Align Schedules", dllPath, "LanvoRo.AlignViews.AlignSchedulesCmd", "AlignSheet.png", "Quick Align schedules in Sheets", AppConfig.Instance.HelperPath);
+            alignViewsGroup.AddPushButton(alignSchedulesInSheetData);
 
-            var copyGroup = utils.CreatePulldownButton(panelViews, "RenameLanvoro", "Rename", "Quick rename sheets and sections", "Views to sheet 32x32.png");
+            var renameGroup = utils.CreatePulldownButton(panelViews, "RenameLanvoro", "Rename", "Quick rename sheets and sections", "Views to sheet 32x32.png");
             var renameSection = utils.CreatePushButtonData("RenameSection", "Rename Sections", dllPath, "LanvoRo.Sheets.RenameSectionCmd", "Views to sheet 32x32.png", "Support tools for sections", AppConfig.Instance.HelperPath);
-            copyGroup.AddPushButton(renameSection);
+            renameGroup.AddPushButton(renameSection);
 
             var sheetRenameButton = utils.CreatePushButtonData("SheetAssistant", "Sheets Tools (Rename, renumber, etc)", dllPath, "LanvoRo.Sheets.RevitSheetAssistantCmd", "SheetAssistant 32x32.png", "Support tools for Revit Sheets", AppConfig.Instance.HelperPath);
-            copyGroup.AddPushButton(sheetRenameButton);
+            renameGroup.AddPushButton(sheetRenameButton);
 
-            var copyLSGData = utils.CreatePushButtonData("CopyLs", "Copy Legends or Schedules", dllPath, "LanvoRo.Sheets.CopyLsCmd", "ViewAss32x32.png", "Copy legends or schedules", AppConfig.Instance.HelperPath);
-            copyGroup.AddPushButton(copyLSGData);
+            var copyLsData = utils.CreatePushButtonData("CopyLs", "Copy Legends or Schedules", dllPath, "LanvoRo.Sheets.CopyLsCmd", "ViewAss32x32.png", "Copy legends or schedules", AppConfig.Instance.HelperPath);
+            renameGroup.AddPushButton(copyLsData);
 
             var viewAssData = utils.CreatePushButtonData("ViewAssistant", "View tools", dllPath, "LanvoRo.Views.RevitViewAssistantCmd", "CreateSheet32x32.png", "Copy crop region from view to views", AppConfig.Instance.HelperPath);
             panelViews.AddItem(viewAssData);
@@ -108,8 +108,8 @@ namespace LanvoRo.Ribbon
                     panelInfo.AddItem(upgradeLanvoRoButton);
 
                     // The About button is added only in the unlicensed branch.
-                    var currentVersion = utils.CreatePushButtonData("InformationLanvoRo5", "LanvoRo", dllPath, "LanvoRo.About.AboutWindowCmd", "AboutMe32x32.png", Localization.TranslationManager.Translate("Panel_About", "About"));
-                    panelInfo.AddItem(currentVersion);
+                    var aboutButtonData = utils.CreatePushButtonData("InformationLanvoRo5", "LanvoRo", dllPath, "LanvoRo.About.AboutWindowCmd", "AboutMe32x32.png", Localization.TranslationManager.Translate("Panel_About", "About"));
+                    panelInfo.AddItem(aboutButtonData);
                 }
             }
             catch (Exception) { }

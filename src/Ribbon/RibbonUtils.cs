@@ -84,9 +84,8 @@ namespace LanvoRo.Ribbon
         {
             // Split buttons get no image here.
             var btnData = new SplitButtonData(name, displayName) { ToolTip = tooltip };
-            var splitBtn = btnData;
-            SetContextualHelp(splitBtn, helperPath, linkYoutube);
-            return ribbonPanel.AddItem(splitBtn) as SplitButton;
+            SetContextualHelp(btnData, helperPath, linkYoutube);
+            return ribbonPanel.AddItem(btnData) as SplitButton;
         }
 
         private void SetContextualHelp(RibbonItemData itemData, string helperPath, string linkYoutube)

@@ -13,7 +13,6 @@ namespace LanvoRo.ThisApp
         private bool _isSelected;
         private string _scale;
 
-        private View v;
 
         public ViewExtension(View v)
         {

@@ -32,9 +32,9 @@ namespace LanvoRo.ThisApp
         {
             SheetNumber = v.SheetNumber;
             ViewId = v.Id.Value;
-            var readOnly = v.LookupParameter("No.");
+            var ordinalParameter = v.LookupParameter("No.");
             // Without a No. parameter on the sheet, the ordinal stays 0.
-            if (readOnly != null) RlOrdinalNumber = readOnly.AsInteger();
+            if (ordinalParameter != null) RlOrdinalNumber = ordinalParameter.AsInteger();
 
             Name = v.Name;
             View = v;
