@@ -274,7 +274,7 @@ public partial class CopyLsWd : Window
         DataContext = viewModel;
 
         Icon = AppConfig.Instance.IconWindow;
-        MainWindow3.Title = "COPY LEGEND/SCHEDULE - VER: " + AppConfig.AssemVersion;
+        MainWindow.Title = "COPY LEGEND/SCHEDULE - VER: " + AppConfig.AssemVersion;
 
 
         // The combo box starts on the first sheet name, or null when AllSheetName is empty, before

@@ -48,8 +48,8 @@ namespace LanvoRo.Sheets
                 Definition definition = defGroup.Definitions.get_Item(prName);
                 if (definition is null)
                 {
-                    var def = new ExternalDefinitionCreationOptions(prName, forgeTypeId);
-                    definition = defGroup.Definitions.Create(def);
+                    var options = new ExternalDefinitionCreationOptions(prName, forgeTypeId);
+                    definition = defGroup.Definitions.Create(options);
                 }
                 Category cat = uidoc.Application.ActiveUIDocument.Document.Settings.Categories.get_Item(category);
                 CategorySet catSet = app.Create.NewCategorySet();
