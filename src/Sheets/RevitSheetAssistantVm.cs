@@ -360,16 +360,16 @@ public class RevitSheetAssistantVm : ViewModelBase
         }
         else
         {
-            var rgx = Regex.Replace(SheetNumber, @"[\]\:{}|;<>?`~[]+", string.Empty);
-            if (string.IsNullOrEmpty(rgx))
+            var cleanedNumber = Regex.Replace(SheetNumber, @"[\]\:{}|;<>?`~[]+", string.Empty);
+            if (string.IsNullOrEmpty(cleanedNumber))
             {
                 LanvoRoMessageBox.MyMsgBox.Show("Cannot rename the sheets, please check your setting again.", "LanvoRo Notification!");
                 return;
             }
             // The last remaining character steps once per sheet, and the rest of SheetNumber is
             // kept as the prefix. "A-A" with three sheets gives A-A, A-B, A-C.
-            var lastChar = rgx.LastOrDefault();
-            var remove = SheetNumber.Remove(SheetNumber.Length - 1);
+            var lastChar = cleanedNumber.LastOrDefault();
+            var prefix = SheetNumber.Remove(SheetNumber.Length - 1);
             List<Parameter> properties = [];
             foreach (var sheet in SelectedSheets)
             {
@@ -390,7 +390,7 @@ public class RevitSheetAssistantVm : ViewModelBase
             {
                 // A failure shows its message and returns before the commit, so disposal discards
                 // all renumbering, including the throwaway numbers.
-                properties.Zip(letters, (a, b) => a.Set($"{remove}{b}")).ToList();
+                properties.Zip(letters, (a, b) => a.Set($"{prefix}{b}")).ToList();
             }
             catch (Exception e)
             {
@@ -457,14 +457,14 @@ public class RevitSheetAssistantVm : ViewModelBase
             // gives Y, Z, ZA, ZB.
             var lastChar = SectionSymbol.LastOrDefault();
             var startChar = 'A';
-            var remove = onlyLetters.Remove(onlyLetters.Length - 1);
+            var prefix = onlyLetters.Remove(onlyLetters.Length - 1);
             foreach (var view in vList)
             {
                 var letter = "";
                 if (lastChar == '[') letter = $"Z{startChar++}";
                 else letter = (lastChar++).ToString();
 
-                var temp = Ext ? $"{remove}{letter}-{remove}{letter}M" : $"{remove}{letter}M"; 
+                var temp = Ext ? $"{prefix}{letter}-{prefix}{letter}M" : $"{prefix}{letter}M"; 
                 view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set(temp);
                 view.get_Parameter(BuiltInParameter.VIEW_NAME).Set($"{SectionName} {temp}");
             }
@@ -558,11 +558,11 @@ public class RevitSheetAssistantVm : ViewModelBase
                 // Letters only: the last character steps once per view and restarts from
                 // SectionSymbol in each group.
                 var lastChar = SectionSymbol.LastOrDefault();
-                var remove = onlyLetters.Remove(onlyLetters.Length - 1);
+                var prefix = onlyLetters.Remove(onlyLetters.Length - 1);
                 foreach (var viewExtension in viewExtensions)
                 {
                     var view = viewExtension.View;
-                    var detailNumber = Ext ? $"{remove}{lastChar}-{remove}{lastChar}" : $"{remove}{lastChar}";
+                    var detailNumber = Ext ? $"{prefix}{lastChar}-{prefix}{lastChar}" : $"{prefix}{lastChar}";
 
                     view.get_Parameter(BuiltInParameter.VIEWER_DETAIL_NUMBER).Set($"{detailNumber}{TempSuffix}");
                     view.get_Parameter(BuiltInParameter.VIEW_DESCRIPTION).Set($"{SectionName} {detailNumber}");
